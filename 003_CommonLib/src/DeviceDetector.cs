@@ -120,10 +120,10 @@ public class DeviceDetector : NativeWindow, IDeviceMonitor, IDisposable
                 // Event codes other than arrival and removal complete raise nothing.
                 switch ((uint)m.WParam)
                 {
-                    case (uint)User32.WP.DBT_DEVICEARRIVAL:
+                    case (uint)User32.DeviceChangeEvent.DBT_DEVICEARRIVAL:
                         Attached?.Invoke(this, GetEventArgs(m.LParam));
                         break;
-                    case (uint)User32.WP.DBT_DEVICEREMOVECOMPLETE:
+                    case (uint)User32.DeviceChangeEvent.DBT_DEVICEREMOVECOMPLETE:
                         Detached?.Invoke(this, GetEventArgs(m.LParam));
                         break;
                 }
