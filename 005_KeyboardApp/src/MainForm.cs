@@ -75,7 +75,7 @@ namespace KeyboardApp
             iconWarning = CreateCombinedBitmap(Properties.Resources.Icon, Properties.Resources.Warning);
             iconConnected = CreateCombinedBitmap(Properties.Resources.Icon, Properties.Resources.Connected);
             iconConnecting = CreateCombinedBitmap(Properties.Resources.Icon, Properties.Resources.Connecting);
-            if (settings.BlockInputCondition == BlockInputCondition.NOT_AUTHENTICATED)
+            if (settings.BlockInputCondition == BlockInputCondition.Always)
             {
                 keyboard.BlockInput(true);
             }
@@ -106,8 +106,8 @@ namespace KeyboardApp
                 var cp = base.CreateParams;
                 // Keeps the icon above other windows without taking focus from the window being
                 // typed in.
-                cp.ExStyle |= User32.WS_EX_TOPMOST;
-                cp.ExStyle |= User32.WS_EX_NOACTIVATE;
+                cp.ExStyle |= (int)User32.ExtendedWindowStyles.WS_EX_TOPMOST;
+                cp.ExStyle |= (int)User32.ExtendedWindowStyles.WS_EX_NOACTIVATE;
                 return cp;
             }
         }
@@ -272,7 +272,7 @@ namespace KeyboardApp
             {
                 // A later step, such as SetRunning, can fail after the link is up. Dropping the
                 // link lets the next attempt start from scratch.
-                if (secureboard.ConnectionState == ConnectionState.CONNECTED)
+                if (secureboard.ConnectionState == ConnectionState.Connected)
                 {
                     secureboard.Disconnect();
                 }
@@ -296,7 +296,7 @@ namespace KeyboardApp
 
         private async void TimerPing_Tick(object sender, EventArgs e)
         {
-            if (secureboard.ConnectionState == ConnectionState.CONNECTED)
+            if (secureboard.ConnectionState == ConnectionState.Connected)
             {
                 try
                 {
@@ -329,28 +329,28 @@ namespace KeyboardApp
             var errorMessage = "";
             var connectionState = secureboard.ConnectionState;
             var cert = new StatusMessage(connectionState);
-            if (settings.BlockInputCondition == BlockInputCondition.NOT_CONNECTED)
+            if (settings.BlockInputCondition == BlockInputCondition.WhenConnected)
             {
-                keyboard.BlockInput(connectionState == ConnectionState.CONNECTED);
+                keyboard.BlockInput(connectionState == ConnectionState.Connected);
             }
             // Releases any key still held, so none stays pressed after the link drops.
-            if (connectionState != ConnectionState.CONNECTED)
+            if (connectionState != ConnectionState.Connected)
             {
                 keyboard.ReleaseKeys();
             }
             switch (connectionState)
             {
-                case ConnectionState.DISCONNECTED:
+                case ConnectionState.Disconnected:
                     pictureBox.Image = iconError;
                     errorMessage = Localization._("SecureBoard: Not connected");
                     // Each change to DISCONNECTED schedules another connect attempt.
                     timerConnect.Start();
                     break;
-                case ConnectionState.CONNECTING:
+                case ConnectionState.Connecting:
                     pictureBox.Image = iconConnecting;
                     errorMessage = Localization._("SecureBoard: Connecting...");
                     break;
-                case ConnectionState.CONNECTED:
+                case ConnectionState.Connected:
                     // Any warning replaces the plain connected icon.
                     pictureBox.Image = (warnings.Count == 0) ? iconConnected : iconWarning;
                     errorMessage = Localization._("SecureBoard: Connected");
