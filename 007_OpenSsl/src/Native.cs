@@ -142,9 +142,12 @@ namespace OpenSsl
             public int flags;
             public IntPtr issuer_cert;
             public IntPtr subject_cert;
+            public IntPtr subject_req;
             public IntPtr crl;
             public IntPtr db_meth;
             public IntPtr db;
+            // Added in OpenSSL 3, which X509V3_set_ctx also clears.
+            public IntPtr issuer_pkey;
         }
 
         /*  Delegate Types  */
