@@ -1,0 +1,325 @@
+/* Stand-in for the parts of Windows' kernel32, user32, setupapi and hid that 004_WinApi declares and
+ * the programs call, and for the vendor OpenSSL export SSL_CTX_set_tlsext_micro_fragment; written
+ * from the callers, for Linux under Mono. WinApi.dll.config and OpenSsl.dll.config map the DLL
+ * names here. A failing call sets errno to the Windows error code: Mono hands errno to
+ * Marshal.GetLastWin32Error.
+ *
+ * HID devices are the device stand-ins registered in $SECUREBOARD_HID_DIR (default
+ * /tmp/secureboard-hid): <name>.sock, a listening unix SOCK_SEQPACKET socket (one 65-byte report
+ * per message), and <name>.info, lines key=value (vendor, product, version, manufacturer,
+ * product_string, serial). SendInput types into the X display of $DISPLAY through XTest. */
+#define _GNU_SOURCE
+#include <dirent.h>
+#include <dlfcn.h>
+#include <errno.h>
+#include <fcntl.h>
+#include <limits.h>
+#include <pthread.h>
+#include <stddef.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/socket.h>
+#include <sys/un.h>
+#include <unistd.h>
+
+typedef int BOOL;
+typedef uint16_t WCHAR;
+typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
+
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_GEN_FAILURE 31
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_NO_MORE_ITEMS 259
+#define ERROR_DEVICE_NOT_CONNECTED 1167
+#define ERROR_INVALID_HOOK_HANDLE 1404
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+static BOOL fail(int error)
+{
+    errno = error;
+    return 0;
+}
+
+/* UTF-16 <-> UTF-8 for paths and the .info strings. */
+static void to_utf8(const WCHAR *s, char *out, size_t size)
+{
+    size_t n = 0;
+    for (; *s && n + 4 < size; s++) {
+        uint32_t c = *s;
+        if (c >= 0xD800 && c < 0xDC00 && s[1] >= 0xDC00 && s[1] < 0xE000)
+            c = 0x10000 + ((c - 0xD800) << 10) + (*++s - 0xDC00);
+        if (c < 0x80) out[n++] = c;
+        else if (c < 0x800) { out[n++] = 0xC0 | c >> 6; out[n++] = 0x80 | (c & 0x3F); }
+        else if (c < 0x10000) { out[n++] = 0xE0 | c >> 12; out[n++] = 0x80 | (c >> 6 & 0x3F); out[n++] = 0x80 | (c & 0x3F); }
+        else { out[n++] = 0xF0 | c >> 18; out[n++] = 0x80 | (c >> 12 & 0x3F); out[n++] = 0x80 | (c >> 6 & 0x3F); out[n++] = 0x80 | (c & 0x3F); }
+    }
+    out[n] = 0;
+}
+
+/* Writes s as UTF-16 with its terminator into size bytes; false when it does not fit. */
+static BOOL to_utf16(const char *s, WCHAR *out, size_t size)
+{
+    const unsigned char *p = (const unsigned char *)s;
+    size_t n = 0, max = size / 2;
+    if (!max) return 0;
+    while (*p) {
+        uint32_t c = *p++;
+        int more = c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : c >= 0xC0 ? 1 : 0;
+        c &= more ? 0x3F >> more : 0x7F;
+        while (more-- && (*p & 0xC0) == 0x80) c = c << 6 | (*p++ & 0x3F);
+        if (n + (c >= 0x10000) + 1 >= max) return 0;
+        if (c >= 0x10000) { out[n++] = 0xD800 + ((c - 0x10000) >> 10); c = 0xDC00 + (c & 0x3FF); }
+        out[n++] = c;
+    }
+    out[n] = 0;
+    return 1;
+}
+
+/* ---- kernel32: console ---- */
+
+/* A standard handle is non-zero while its stream (fd 0, 1, 2) is open: the value is fd + 1. */
+void *GetStdHandle(int32_t n)
+{
+    int fd = -10 - n;
+    if (fd < 0 || fd > 2) { errno = ERROR_INVALID_PARAMETER; return (void *)-1; }
+    return fcntl(fd, F_GETFD) == -1 ? NULL : (void *)(intptr_t)(fd + 1);
+}
+
+BOOL AttachConsole(uint32_t pid) { return 1; }
+BOOL SetStdHandle(int32_t n, void *handle) { return 1; }
+BOOL FreeConsole(void) { return 1; }
+
+/* ---- kernel32: device handles ---- */
+
+/* Mono's FileStream only takes handles Mono opened: /dev/null is opened through System.IO.MonoIO,
+ * then the connected device socket is dup2'ed onto that descriptor. */
+typedef void *(*get_corlib_fn)(void);
+typedef void *(*class_from_name_fn)(void *, const char *, const char *);
+typedef void *(*method_from_name_fn)(void *, const char *, int);
+typedef void *(*runtime_invoke_fn)(void *, void *, void **, void **);
+typedef void *(*object_unbox_fn)(void *);
+static runtime_invoke_fn mono_invoke;
+static object_unbox_fn mono_unbox;
+static void *monoio_open, *monoio_close;
+
+static BOOL mono_init(void)
+{
+    if (monoio_open) return 1;
+    get_corlib_fn corlib = (get_corlib_fn)dlsym(RTLD_DEFAULT, "mono_get_corlib");
+    class_from_name_fn from_name = (class_from_name_fn)dlsym(RTLD_DEFAULT, "mono_class_from_name");
+    method_from_name_fn method = (method_from_name_fn)dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+    mono_invoke = (runtime_invoke_fn)dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    mono_unbox = (object_unbox_fn)dlsym(RTLD_DEFAULT, "mono_object_unbox");
+    if (!corlib || !from_name || !method || !mono_invoke || !mono_unbox) return 0;
+    void *monoio = from_name(corlib(), "System.IO", "MonoIO");
+    monoio_close = monoio ? method(monoio, "Close", 2) : NULL;
+    monoio_open = monoio ? method(monoio, "Open", 6) : NULL;
+    return monoio_open && monoio_close;
+}
+
+struct device {
+    struct device *next;
+    intptr_t handle;
+    unsigned vendor, product, version;
+    char manufacturer[128], product_string[128], serial[128];
+};
+static struct device *devices;
+
+static void read_info(const char *path, struct device *d)
+{
+    char line[256];
+    FILE *f = fopen(path, "r");
+    while (f && fgets(line, sizeof line, f)) {
+        char *value = strchr(line, '=');
+        if (!value) continue;
+        *value++ = 0;
+        value[strcspn(value, "\r\n")] = 0;
+        if (!strcmp(line, "vendor")) d->vendor = strtoul(value, NULL, 0);
+        else if (!strcmp(line, "product")) d->product = strtoul(value, NULL, 0);
+        else if (!strcmp(line, "version")) d->version = strtoul(value, NULL, 0);
+        else if (!strcmp(line, "manufacturer")) snprintf(d->manufacturer, sizeof d->manufacturer, "%s", value);
+        else if (!strcmp(line, "product_string")) snprintf(d->product_string, sizeof d->product_string, "%s", value);
+        else if (!strcmp(line, "serial")) snprintf(d->serial, sizeof d->serial, "%s", value);
+    }
+    if (f) fclose(f);
+}
+
+void *CreateFileW(const WCHAR *name, uint32_t access, uint32_t share, void *security, uint32_t disposition,
+                  uint32_t flags, void *template_file)
+{
+    static const WCHAR devnull[] = u"/dev/null";
+    struct sockaddr_un addr = { .sun_family = AF_UNIX };
+    to_utf8(name, addr.sun_path, sizeof addr.sun_path);
+    int fd = socket(AF_UNIX, SOCK_SEQPACKET | SOCK_CLOEXEC, 0);
+    if (fd < 0 || connect(fd, (struct sockaddr *)&addr, sizeof addr) < 0) {
+        int error = errno == ENOENT ? 2 : errno == EACCES ? 5 : ERROR_DEVICE_NOT_CONNECTED;
+        if (fd >= 0) close(fd);
+        errno = error;
+        return (void *)-1;
+    }
+    struct device *d = calloc(1, sizeof *d);
+    size_t len = strlen(addr.sun_path);
+    if (len > 5 && !strcmp(addr.sun_path + len - 5, ".sock")) {
+        strcpy(addr.sun_path + len - 5, ".info");
+        read_info(addr.sun_path, d);
+    }
+    int32_t mode = 3, rw = 3, options = 0, error = 0; /* FileMode.Open, ReadWrite, share ReadWrite */
+    void *args[] = { (void *)devnull, &mode, &rw, &rw, &options, &error }, *exc = NULL;
+    pthread_mutex_lock(&lock);
+    if (mono_init()) {
+        void *result = mono_invoke(monoio_open, NULL, args, &exc);
+        d->handle = result && !exc ? *(intptr_t *)mono_unbox(result) : -1;
+    } else
+        d->handle = -1;
+    if (d->handle != -1 && dup2(fd, (int)d->handle) >= 0) {
+        d->next = devices;
+        devices = d;
+    } else {
+        free(d);
+        d = NULL;
+    }
+    pthread_mutex_unlock(&lock);
+    close(fd);
+    if (!d) { errno = ERROR_GEN_FAILURE; return (void *)-1; }
+    return (void *)d->handle;
+}
+
+static struct device *find_device(void *handle)
+{
+    struct device *d;
+    pthread_mutex_lock(&lock);
+    for (d = devices; d && d->handle != (intptr_t)handle; d = d->next);
+    pthread_mutex_unlock(&lock);
+    return d;
+}
+
+BOOL CloseHandle(void *handle)
+{
+    struct device **p, *d = NULL;
+    pthread_mutex_lock(&lock);
+    for (p = &devices; *p; p = &(*p)->next)
+        if ((*p)->handle == (intptr_t)handle) { d = *p; *p = d->next; break; }
+    pthread_mutex_unlock(&lock);
+    if (!d) return fail(ERROR_INVALID_HANDLE);
+    int32_t error = 0;
+    void *args[] = { &d->handle, &error }, *exc = NULL;
+    mono_invoke(monoio_close, NULL, args, &exc);
+    free(d);
+    return exc ? fail(ERROR_GEN_FAILURE) : 1;
+}
+
+/* ---- hid ---- */
+
+void HidD_GetHidGuid(GUID *guid)
+{
+    static const GUID hid = { 0x4D1E55B2, 0xF16F, 0x11CF, { 0x88, 0xCB, 0x00, 0x11, 0x11, 0x00, 0x00, 0x30 } };
+    *guid = hid;
+}
+
+typedef struct { uint32_t size; uint16_t vendor, product, version; } HIDD_ATTRIBUTES;
+
+BOOL HidD_GetAttributes(void *handle, HIDD_ATTRIBUTES *attributes)
+{
+    struct device *d = find_device(handle);
+    if (!d) return fail(ERROR_INVALID_HANDLE);
+    attributes->vendor = d->vendor;
+    attributes->product = d->product;
+    attributes->version = d->version;
+    return 1;
+}
+
+static BOOL get_string(void *handle, size_t field, WCHAR *buffer, uint32_t length)
+{
+    struct device *d = find_device(handle);
+    if (!d) return fail(ERROR_INVALID_HANDLE);
+    const char *s = (const char *)d + field;
+    if (!*s) return fail(ERROR_GEN_FAILURE);
+    return to_utf16(s, buffer, length) ? 1 : fail(ERROR_INSUFFICIENT_BUFFER);
+}
+
+BOOL HidD_GetManufacturerString(void *h, WCHAR *b, uint32_t n) { return get_string(h, offsetof(struct device, manufacturer), b, n); }
+BOOL HidD_GetProductString(void *h, WCHAR *b, uint32_t n) { return get_string(h, offsetof(struct device, product_string), b, n); }
+BOOL HidD_GetSerialNumberString(void *h, WCHAR *b, uint32_t n) { return get_string(h, offsetof(struct device, serial), b, n); }
+
+/* ---- setupapi ---- */
+
+struct device_set { int count; char **paths; };
+typedef struct { uint32_t size; GUID guid; uint32_t flags; uintptr_t reserved; } SP_DEVICE_INTERFACE_DATA;
+
+/* A socket path is live while a process listens on it (flag __SO_ACCEPTCON in /proc/net/unix). */
+static int listening(const char *path)
+{
+    char line[512], *p;
+    unsigned long flags;
+    int found = 0;
+    FILE *f = fopen("/proc/net/unix", "r");
+    while (f && !found && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\n")] = 0;
+        p = strrchr(line, ' ');
+        found = p && !strcmp(p + 1, path) && sscanf(line, "%*s %*s %*s %lx", &flags) == 1 && flags & 0x10000;
+    }
+    if (f) fclose(f);
+    return found;
+}
+
+static int by_name(const void *a, const void *b) { return strcmp(*(char **)a, *(char **)b); }
+
+/* Lists the registered devices, whatever class and flags are asked for. */
+void *SetupDiGetClassDevsW(const GUID *guid, const WCHAR *enumerator, void *parent, uint32_t flags)
+{
+    const char *dir = getenv("SECUREBOARD_HID_DIR");
+    char path[PATH_MAX], real[PATH_MAX];
+    struct device_set *set = calloc(1, sizeof *set);
+    if (!dir || !*dir) dir = "/tmp/secureboard-hid";
+    DIR *d = opendir(dir);
+    struct dirent *e;
+    while (d && (e = readdir(d))) {
+        size_t len = strlen(e->d_name);
+        if (len < 6 || strcmp(e->d_name + len - 5, ".info")) continue;
+        snprintf(path, sizeof path, "%s/%.*s.sock", dir, (int)len - 5, e->d_name);
+        if (!realpath(path, real) || !listening(real)) continue;
+        set->paths = realloc(set->paths, (set->count + 1) * sizeof *set->paths);
+        set->paths[set->count++] = strdup(real);
+    }
+    if (d) closedir(d);
+    qsort(set->paths, set->count, sizeof *set->paths, by_name);
+    return set;
+}
+
+BOOL SetupDiEnumDeviceInterfaces(struct device_set *set, void *info, const GUID *guid, uint32_t index,
+                                 SP_DEVICE_INTERFACE_DATA *data)
+{
+    if (index >= (uint32_t)set->count) return fail(ERROR_NO_MORE_ITEMS);
+    data->guid = *guid;
+    data->flags = 1; /* SPINT_ACTIVE */
+    data->reserved = index;
+    return 1;
+}
+
+/* The detail is cbSize (4 bytes) followed by the UTF-16 path. */
+BOOL SetupDiGetDeviceInterfaceDetailW(struct device_set *set, SP_DEVICE_INTERFACE_DATA *data, uint8_t *detail,
+                                      uint32_t size, uint32_t *required, void *info)
+{
+    if (data->reserved >= (uintptr_t)set->count) return fail(ERROR_NO_MORE_ITEMS);
+    const char *path = set->paths[data->reserved];
+    if (required) *required = 4 + 2 * (strlen(path) + 1);
+    if (!detail || size < 4 || !to_utf16(path, (WCHAR *)(detail + 4), size - 4)) return fail(ERROR_INSUFFICIENT_BUFFER);
+    return 1;
+}
+
+BOOL SetupDiDestroyDeviceInfoList(struct device_set *set)
+{
+    for (int i = 0; i < set->count; i++) free(set->paths[i]);
+    free(set->paths);
+    free(set);
+    return 1;
+}
+
+/* ---- vendor OpenSSL export ---- */
+
+/* Accepts the mode: the HID reports carry whole TLS records without it here. */
+int SSL_CTX_set_tlsext_micro_fragment(void *ctx, int mode) { return 1; }
