@@ -236,7 +236,7 @@ namespace DevicePersonalization
 					// Task.None and undefined values end here. A failure state is raised without a
 					// message.
 					default:
-						OnStateChanged(ActionState.FailWithError);
+						OnStateChanged(ActionState.Failed);
 						return false;
 				}
 			}
@@ -295,7 +295,7 @@ namespace DevicePersonalization
 		/// <returns>false on I/O errors.</returns>
 		public bool CreateTaskBatch(string targetFile, string applicationPath, bool runSilent, bool extendedMode)
 		{
-			OnStateChanged(ActionState.Processing, _("generating batch file..."));
+			OnStateChanged(ActionState.Working, _("generating batch file..."));
 
 			try
 			{
@@ -309,11 +309,11 @@ namespace DevicePersonalization
 			}
 			catch (Exception)
 			{
-				OnStateChanged(ActionState.FailWithError, _("Error generating batch file"));
+				OnStateChanged(ActionState.Failed, _("Error generating batch file"));
 				return false;
 			}
 
-			OnStateChanged(ActionState.FinishWithSuccess, string.Format(_("The recorded settings were written to batch file\n{0}"), targetFile));
+			OnStateChanged(ActionState.Succeeded, string.Format(_("The recorded settings were written to batch file\n{0}"), targetFile));
 			return true;
 		}
 
@@ -330,7 +330,7 @@ namespace DevicePersonalization
 				switch (PersonalizationTask)
 				{
 					case Task.CreateCertificateAuthority:
-						OnStateChanged(ActionState.Processing, _("generating certificate authority..."));
+						OnStateChanged(ActionState.Working, _("generating certificate authority..."));
 						return SecureBoardCertificate.CreateCertificateAuthority(Country, CommonName, Organization, OrganizationUnit, ValidDays);
 
 					case Task.InstallNew:
@@ -341,24 +341,24 @@ namespace DevicePersonalization
 						cert = new SecureBoardCertificate();
 						if (!SecureBoardDevice.HasProperties(CommonName))
 						{
-							OnStateChanged(ActionState.Processing, _("loading certificate authority..."));
+							OnStateChanged(ActionState.Working, _("loading certificate authority..."));
 
 							// The loaded certificate authority is disposed right after signing.
 							// The generated certificate must not depend on it afterwards.
 							using (var certAuth = SecureBoardCertificate.LoadCertificate(LoadCertFile, LoadKeyFile, LoadPassword))
 							{
-								OnStateChanged(ActionState.Processing, _("generating user certificate..."));
+								OnStateChanged(ActionState.Working, _("generating user certificate..."));
 								cert.GenerateDeviceCertificate(Country, CommonName, Organization, OrganizationUnit, ValidDays, certAuth, UseClientRootCAFromLoad);
 							}
 						}
 						break;
 
 					case Task.CreateUserCertificate:
-						OnStateChanged(ActionState.Processing, _("loading certificate authority..."));
+						OnStateChanged(ActionState.Working, _("loading certificate authority..."));
 
 						using (var certAuth = SecureBoardCertificate.LoadCertificate(LoadCertFile, LoadKeyFile, LoadPassword))
 						{
-							OnStateChanged(ActionState.Processing, _("generating user certificate..."));
+							OnStateChanged(ActionState.Working, _("generating user certificate..."));
 							// This return leaves the method early, so a ClientRootCA file is never
 							// loaded for this task. The final argument is false, so the loaded CA
 							// is not attached as client root CA either.
@@ -366,14 +366,14 @@ namespace DevicePersonalization
 						}
 
 					case Task.InstallExisting:
-						OnStateChanged(ActionState.Processing, _("loading user certificate..."));
+						OnStateChanged(ActionState.Working, _("loading user certificate..."));
 						// For an existing certificate, LoadCertFile and LoadKeyFile name the user
 						// certificate itself, not a certificate authority.
 						cert = SecureBoardCertificate.LoadCertificate(LoadCertFile, LoadKeyFile, LoadPassword);
 						break;
 
 					default:
-						OnStateChanged(ActionState.FailWithError);
+						OnStateChanged(ActionState.Failed);
 						return null;
 				}
 
@@ -382,7 +382,7 @@ namespace DevicePersonalization
 				// root CA is attached before the certificate itself is generated.
 				if (UseClientRootCAFromFile)
 				{
-					OnStateChanged(ActionState.Processing, _("loading client root certificate authority..."));
+					OnStateChanged(ActionState.Working, _("loading client root certificate authority..."));
 					cert.LoadClientRootCA(ClientRootCA);
 				}
 			}
@@ -392,7 +392,7 @@ namespace DevicePersonalization
 				// caller receives null and must treat it as an already reported failure.
 				cert?.Dispose();
 
-				OnStateChanged(ActionState.FailWithError, ex.Message);
+				OnStateChanged(ActionState.Failed, ex.Message);
 				return null;
 			}
 
@@ -410,7 +410,7 @@ namespace DevicePersonalization
 		{
 			if (cert == null) return false;
 
-			OnStateChanged(ActionState.Processing, message);
+			OnStateChanged(ActionState.Working, message);
 
 			try
 			{
@@ -418,11 +418,11 @@ namespace DevicePersonalization
 			}
 			catch (Exception ex)
 			{
-				OnStateChanged(ActionState.FailWithError, ex.Message);
+				OnStateChanged(ActionState.Failed, ex.Message);
 				return false;
 			}
 
-			OnStateChanged(ActionState.FinishWithSuccess, string.Format(_("The certificate was written to file\n{0}\n")
+			OnStateChanged(ActionState.Succeeded, string.Format(_("The certificate was written to file\n{0}\n")
 				+ _("and the private key to\n{1}"), SaveCertFile, SaveKeyFile));
 			return true;
 		}
@@ -466,7 +466,7 @@ namespace DevicePersonalization
 			{
 				try
 				{
-					OnStateChanged(ActionState.Processing, _("connecting to device..."));
+					OnStateChanged(ActionState.Working, _("connecting to device..."));
 					await dev.ConnectAsync();
 
 					// A null certificate marks the deferred InstallNew case. The device is now
@@ -474,19 +474,19 @@ namespace DevicePersonalization
 					// name before signing.
 					if (cert.Certificate == null)
 					{
-						OnStateChanged(ActionState.Processing, _("loading certificate authority..."));
+						OnStateChanged(ActionState.Working, _("loading certificate authority..."));
 
 						using (var certAuth = SecureBoardCertificate.LoadCertificate(LoadCertFile, LoadKeyFile, LoadPassword))
 						{
-							OnStateChanged(ActionState.Processing, _("generating user certificate..."));
+							OnStateChanged(ActionState.Working, _("generating user certificate..."));
 							cert.GenerateDeviceCertificate(Country, dev.ReplaceProperties(CommonName), Organization, OrganizationUnit, ValidDays, certAuth, UseClientRootCAFromLoad);
 						}
 					}
 
-					OnStateChanged(ActionState.Processing, cert.ClientRootCA == null ? _("uploading certificate...") : _("uploading certificates..."));
+					OnStateChanged(ActionState.Working, cert.ClientRootCA == null ? _("uploading certificate...") : _("uploading certificates..."));
 					await dev.UploadAsync(cert);
 
-					OnStateChanged(ActionState.FinishWithSuccess, _("The connected SECURE BOARD device is now personalized with a user certificate.\n\n")
+					OnStateChanged(ActionState.Succeeded, _("The connected SECURE BOARD device is now personalized with a user certificate.\n\n")
 						+ _("To use the device in the Secure Mode, please open the Desktop Client application.\n")
 						+ _("• In the Settings tab add the certificate authority from which the user certificate is derived to the certificate authority list.\n")
 						+ _("• In the Service tab start the SecureBoard service."));
@@ -505,11 +505,11 @@ namespace DevicePersonalization
 					// the exception message takes their place, so the text is never empty.
 					errors.Insert(0, (errors.Length > 0) ? _("OpenSSL error:") : ex.Message);
 
-					OnStateChanged(ActionState.FailWithError, errors.ToString());
+					OnStateChanged(ActionState.Failed, errors.ToString());
 				}
 				catch (Exception ex)
 				{
-					OnStateChanged(ActionState.FailWithError, ex.Message);
+					OnStateChanged(ActionState.Failed, ex.Message);
 				}
 
 				// This runs after both success and handled failure, so the device is disconnected

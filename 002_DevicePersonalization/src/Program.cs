@@ -6,15 +6,15 @@ using System.Windows.Forms;
 using System.Threading.Tasks;
 
 using CommonLib;
-using CommonLib.ConsoleIO;
 using LocalizationLib;
 using static LocalizationLib.Localization;
 using SettingsLib;
 using OpenSsl;
-using Console = CommonLib.ConsoleIO.Console;
 
 namespace DevicePersonalization
 {
+	using static CommonLib.ConsoleIO;
+
 	internal static class Program
 	{
 		public static string Copyright => "Uses AeroWizard 2.2.7 © 2020 by Jane Doe (https://code.example/AeroWizard), distributed under the MIT license\r\n\r\n"

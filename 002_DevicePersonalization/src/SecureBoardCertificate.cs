@@ -37,6 +37,22 @@ namespace DevicePersonalization
             return _validOrganizationChars.IndexOf(c) >= 0;
         }
 
+        public static string ValidateCountry(string text)
+        {
+            var valid = new string(Array.FindAll(text.ToCharArray(), IsValidCountryCharacter));
+            return valid.Length > CountryLength ? valid.Substring(0, CountryLength) : valid;
+        }
+
+        public static string ValidateCommonName(string text, bool allowPlaceHolders)
+        {
+            return new string(Array.FindAll(text.ToCharArray(), c => IsValidCommonNameCharacter(c, allowPlaceHolders)));
+        }
+
+        public static string ValidateOrganization(string text)
+        {
+            return new string(Array.FindAll(text.ToCharArray(), IsValidOrganizationCharacter));
+        }
+
         public static SecureBoardCertificate CreateCertificateAuthority(string country, string commonName,
                 string organization, string organizationUnit, int validDays)
         {
@@ -104,7 +120,7 @@ namespace DevicePersonalization
             if (PrivateKey != null)
                 throw new InvalidOperationException();
 
-            using (var k = EcKey.Generate(EcKey.Curve.prime256v1))
+            using (var k = EcKey.Generate(EcKey.Curve.PRIME256V1))
             {
                 PrivateKey = new EvpPKey();
                 PrivateKey.AssignKey(k);
@@ -132,7 +148,7 @@ namespace DevicePersonalization
             if (setClientRootCa && ClientRootCA != null)
                 throw new InvalidOperationException();
 
-            using (var k = EcKey.Generate(EcKey.Curve.prime256v1))
+            using (var k = EcKey.Generate(EcKey.Curve.PRIME256V1))
             {
                 PrivateKey = new EvpPKey();
                 PrivateKey.AssignKey(k);

@@ -192,9 +192,9 @@ namespace DevicePersonalization
         }
         private void ResetWizardActions()
         {
-            this.SetSavePageState(TaskAction.ActionState.Idle);
-            this.SetUploadPageState(TaskAction.ActionState.Idle);
-            this.SetBatchPageState(TaskAction.ActionState.Idle);
+            this.SetSavePageState(TaskAction.ActionState.Reset);
+            this.SetUploadPageState(TaskAction.ActionState.Reset);
+            this.SetBatchPageState(TaskAction.ActionState.Reset);
             this.ResetWizardSheet();
         }
 
@@ -512,7 +512,7 @@ namespace DevicePersonalization
                 this.wizardCtrl.FinishButtonText = _(@"&Generate");
             }
 
-            this.SetSavePageState(TaskAction.ActionState.Ready);
+            this.SetSavePageState(TaskAction.ActionState.Run);
             this.ValidateSavePage();
 
             if (this.IsRestarting)
@@ -560,7 +560,7 @@ namespace DevicePersonalization
             this.textBoxSaveKeyFile.Text = Program.Defaults.SaveKeyFile;
             this.textBoxSavePassword.Text = Program.Defaults.SavePassword;
             this.textBoxConfirmPassword.Text = Program.Defaults.SavePassword;
-            this.SetSavePageState(TaskAction.ActionState.Idle);
+            this.SetSavePageState(TaskAction.ActionState.Reset);
         }
 
         private void ValidateSavePage()
@@ -597,7 +597,7 @@ namespace DevicePersonalization
         {
             switch (state)
             {
-                case TaskAction.ActionState.Idle:
+                case TaskAction.ActionState.Reset:
                     this.wizpgSave.AllowBack = true;
                     this.wizpgSave.AllowCancel = true;
                     this.wizpgSave.ShowCancel = true;
@@ -606,7 +606,7 @@ namespace DevicePersonalization
                     this.pictureBoxSaveResult.Image?.Dispose();
                     this.pictureBoxSaveResult.Image = null;
                     break;
-                case TaskAction.ActionState.Ready:
+                case TaskAction.ActionState.Run:
                     this.wizpgSave.AllowCancel = true;
                     this.wizpgSave.ShowCancel = true;
                     this.labelSaveStatus.Text = message;
@@ -614,7 +614,7 @@ namespace DevicePersonalization
                     this.pictureBoxSaveResult.Image?.Dispose();
                     this.pictureBoxSaveResult.Image = null;
                     break;
-                case TaskAction.ActionState.Started:
+                case TaskAction.ActionState.Working:
                     this.labelSaveStatus.Text = message;
                     this.labelSaveResult.Text = null;
                     break;
@@ -760,7 +760,7 @@ namespace DevicePersonalization
         private async void wizpgUpload_Initialize(object sender, WizardPageInitEventArgs e)
         {
             this.wizardCtrl.FinishButtonText = _(@"&Finished");
-            this.SetUploadPageState(TaskAction.ActionState.Ready);
+            this.SetUploadPageState(TaskAction.ActionState.Run);
             await this.RunUploadAsync();
         }
 
@@ -771,7 +771,7 @@ namespace DevicePersonalization
 
         private void ResetUploadPage()
         {
-            this.SetUploadPageState(TaskAction.ActionState.Idle);
+            this.SetUploadPageState(TaskAction.ActionState.Reset);
         }
 
         private async Task RunUploadAsync()
@@ -789,7 +789,7 @@ namespace DevicePersonalization
         {
             switch (state)
             {
-                case TaskAction.ActionState.Idle:
+                case TaskAction.ActionState.Reset:
                     this.wizpgUpload.AllowNext = false;
                     this.wizpgUpload.AllowBack = false;
                     this.wizpgUpload.AllowCancel = false;
@@ -801,7 +801,7 @@ namespace DevicePersonalization
                     this.pictureBoxUploadResult.Image?.Dispose();
                     this.pictureBoxUploadResult.Image = null;
                     break;
-                case TaskAction.ActionState.Ready:
+                case TaskAction.ActionState.Run:
                     this.wizpgUpload.AllowNext = false;
                     this.wizpgUpload.AllowBack = false;
                     this.wizpgUpload.AllowCancel = false;
@@ -813,7 +813,7 @@ namespace DevicePersonalization
                     this.pictureBoxUploadResult.Image?.Dispose();
                     this.pictureBoxUploadResult.Image = null;
                     break;
-                case TaskAction.ActionState.Started:
+                case TaskAction.ActionState.Working:
                     this.labelUploadStatus.Text = message;
                     this.labelUploadResult.Text = null;
                     break;
@@ -848,7 +848,7 @@ namespace DevicePersonalization
         private void wizpgBatch_Initialize(object sender, WizardPageInitEventArgs e)
         {
             this.wizardCtrl.FinishButtonText = _(@"&Generate");
-            this.SetBatchPageState(TaskAction.ActionState.Ready);
+            this.SetBatchPageState(TaskAction.ActionState.Run);
             this.ValidateBatchPage();
 
             if (this.IsRestarting)
@@ -881,7 +881,7 @@ namespace DevicePersonalization
         {
             this.textBoxSaveBatchFile.Text = Program.RecordingTarget?.Trim();
             this.checkBoxSilent.Checked = false;
-            this.SetBatchPageState(TaskAction.ActionState.Idle);
+            this.SetBatchPageState(TaskAction.ActionState.Reset);
         }
 
         private void ValidateBatchPage()
@@ -906,7 +906,7 @@ namespace DevicePersonalization
         {
             switch (state)
             {
-                case TaskAction.ActionState.Idle:
+                case TaskAction.ActionState.Reset:
                     this.wizpgBatch.AllowBack = true;
                     this.wizpgBatch.AllowCancel = true;
                     this.wizpgBatch.ShowCancel = true;
@@ -915,7 +915,7 @@ namespace DevicePersonalization
                     this.pictureBoxBatchResult.Image?.Dispose();
                     this.pictureBoxBatchResult.Image = null;
                     break;
-                case TaskAction.ActionState.Ready:
+                case TaskAction.ActionState.Run:
                     this.wizpgBatch.AllowCancel = true;
                     this.wizpgBatch.ShowCancel = true;
                     this.labelBatchStatus.Text = message;
@@ -923,7 +923,7 @@ namespace DevicePersonalization
                     this.pictureBoxBatchResult.Image?.Dispose();
                     this.pictureBoxBatchResult.Image = null;
                     break;
-                case TaskAction.ActionState.Started:
+                case TaskAction.ActionState.Working:
                     this.labelBatchStatus.Text = message;
                     this.labelBatchResult.Text = null;
                     break;
