@@ -319,6 +319,178 @@ BOOL SetupDiDestroyDeviceInfoList(struct device_set *set)
     return 1;
 }
 
+/* ---- user32 ---- */
+
+/* A Mono window has no system menu. */
+void *GetSystemMenu(void *window, BOOL revert) { return NULL; }
+BOOL AppendMenu(void *menu, uint32_t flags, uintptr_t id, const WCHAR *text) { return fail(1401); /* ERROR_INVALID_MENU_HANDLE */ }
+BOOL SetForegroundWindow(void *window) { return 0; }
+
+/* Only EM_SETCUEBANNER is sent; it is accepted (Mono's TextBox shows no cue banner). */
+intptr_t SendMessage(void *window, uint32_t msg, intptr_t wparam, intptr_t lparam) { return msg == 0x1501; }
+
+/* Low-level hooks are registered and removed; there is no physical keyboard under X here whose
+ * events they could filter, so none is ever called. */
+static void *hooks[16];
+
+void *SetWindowsHookEx(int32_t id, void *proc, void *module, uint32_t thread)
+{
+    pthread_mutex_lock(&lock);
+    intptr_t i = 0;
+    while (i < 16 && hooks[i]) i++;
+    if (i < 16) hooks[i] = proc;
+    pthread_mutex_unlock(&lock);
+    if (i == 16 || !proc) { errno = ERROR_INVALID_PARAMETER; return NULL; }
+    return (void *)(i + 1);
+}
+
+BOOL UnhookWindowsHookEx(void *hook)
+{
+    intptr_t i = (intptr_t)hook - 1;
+    if (i < 0 || i >= 16 || !hooks[i]) return fail(ERROR_INVALID_HOOK_HANDLE);
+    hooks[i] = NULL;
+    return 1;
+}
+
+intptr_t CallNextHookEx(void *hook, int32_t code, uintptr_t wparam, intptr_t lparam) { return 0; }
+
+/* US layout: Windows virtual-key code, set-1 scan code (0xE0.. for extended keys), X keysym name. */
+static const struct key { uint16_t vk, scan; const char *name; } keys[] = {
+    {0x08, 0x0E, "BackSpace"}, {0x09, 0x0F, "Tab"}, {0x0D, 0x1C, "Return"}, {0x0D, 0xE01C, "KP_Enter"},
+    {0x10, 0x2A, "Shift_L"}, {0x11, 0x1D, "Control_L"}, {0x11, 0xE01D, "Control_R"}, {0x12, 0x38, "Alt_L"},
+    {0x12, 0xE038, "Alt_R"}, {0x13, 0x45, "Pause"}, {0x14, 0x3A, "Caps_Lock"}, {0x1B, 0x01, "Escape"},
+    {0x20, 0x39, "space"}, {0x21, 0xE049, "Prior"}, {0x22, 0xE051, "Next"}, {0x23, 0xE04F, "End"},
+    {0x24, 0xE047, "Home"}, {0x25, 0xE04B, "Left"}, {0x26, 0xE048, "Up"}, {0x27, 0xE04D, "Right"},
+    {0x28, 0xE050, "Down"}, {0x2C, 0xE037, "Print"}, {0x2D, 0xE052, "Insert"}, {0x2E, 0xE053, "Delete"},
+    {0x30, 0x0B, "0"}, {0x31, 0x02, "1"}, {0x32, 0x03, "2"}, {0x33, 0x04, "3"}, {0x34, 0x05, "4"},
+    {0x35, 0x06, "5"}, {0x36, 0x07, "6"}, {0x37, 0x08, "7"}, {0x38, 0x09, "8"}, {0x39, 0x0A, "9"},
+    {0x41, 0x1E, "a"}, {0x42, 0x30, "b"}, {0x43, 0x2E, "c"}, {0x44, 0x20, "d"}, {0x45, 0x12, "e"},
+    {0x46, 0x21, "f"}, {0x47, 0x22, "g"}, {0x48, 0x23, "h"}, {0x49, 0x17, "i"}, {0x4A, 0x24, "j"},
+    {0x4B, 0x25, "k"}, {0x4C, 0x26, "l"}, {0x4D, 0x32, "m"}, {0x4E, 0x31, "n"}, {0x4F, 0x18, "o"},
+    {0x50, 0x19, "p"}, {0x51, 0x10, "q"}, {0x52, 0x13, "r"}, {0x53, 0x1F, "s"}, {0x54, 0x14, "t"},
+    {0x55, 0x16, "u"}, {0x56, 0x2F, "v"}, {0x57, 0x11, "w"}, {0x58, 0x2D, "x"}, {0x59, 0x15, "y"},
+    {0x5A, 0x2C, "z"}, {0x5B, 0xE05B, "Super_L"}, {0x5C, 0xE05C, "Super_R"}, {0x5D, 0xE05D, "Menu"},
+    {0x60, 0x52, "KP_0"}, {0x61, 0x4F, "KP_1"}, {0x62, 0x50, "KP_2"}, {0x63, 0x51, "KP_3"}, {0x64, 0x4B, "KP_4"},
+    {0x65, 0x4C, "KP_5"}, {0x66, 0x4D, "KP_6"}, {0x67, 0x47, "KP_7"}, {0x68, 0x48, "KP_8"}, {0x69, 0x49, "KP_9"},
+    {0x6A, 0x37, "KP_Multiply"}, {0x6B, 0x4E, "KP_Add"}, {0x6D, 0x4A, "KP_Subtract"}, {0x6E, 0x53, "KP_Decimal"},
+    {0x6F, 0xE035, "KP_Divide"}, {0x70, 0x3B, "F1"}, {0x71, 0x3C, "F2"}, {0x72, 0x3D, "F3"}, {0x73, 0x3E, "F4"},
+    {0x74, 0x3F, "F5"}, {0x75, 0x40, "F6"}, {0x76, 0x41, "F7"}, {0x77, 0x42, "F8"}, {0x78, 0x43, "F9"},
+    {0x79, 0x44, "F10"}, {0x7A, 0x57, "F11"}, {0x7B, 0x58, "F12"}, {0x90, 0xE045, "Num_Lock"},
+    {0x91, 0x46, "Scroll_Lock"}, {0xA0, 0x2A, "Shift_L"}, {0xA1, 0x36, "Shift_R"}, {0xA2, 0x1D, "Control_L"},
+    {0xA3, 0xE01D, "Control_R"}, {0xA4, 0x38, "Alt_L"}, {0xA5, 0xE038, "Alt_R"}, {0xBA, 0x27, "semicolon"},
+    {0xBB, 0x0D, "equal"}, {0xBC, 0x33, "comma"}, {0xBD, 0x0C, "minus"}, {0xBE, 0x34, "period"},
+    {0xBF, 0x35, "slash"}, {0xC0, 0x29, "grave"}, {0xDB, 0x1A, "bracketleft"}, {0xDC, 0x2B, "backslash"},
+    {0xDD, 0x1B, "bracketright"}, {0xDE, 0x28, "apostrophe"}, {0xE2, 0x56, "less"},
+};
+#define KEY_COUNT (sizeof keys / sizeof *keys)
+
+/* The entry for vk, the extended one (right Ctrl, keypad Enter, ...) when extended is set. */
+static const struct key *key_by_vk(unsigned vk, int extended)
+{
+    const struct key *any = NULL;
+    for (size_t i = 0; i < KEY_COUNT; i++) {
+        if (keys[i].vk != vk) continue;
+        if ((keys[i].scan > 0xFF) == !!extended) return &keys[i];
+        if (!any) any = &keys[i];
+    }
+    return any;
+}
+
+static const struct key *key_by_scan(unsigned scan)
+{
+    for (size_t i = 0; i < KEY_COUNT; i++)
+        if (keys[i].scan == scan) return &keys[i];
+    return NULL;
+}
+
+void *GetKeyboardLayout(uint32_t thread) { return (void *)0x04090409; /* en-US */ }
+
+uint32_t MapVirtualKeyEx(uint32_t code, uint32_t type, void *layout)
+{
+    const struct key *k;
+    switch (type) {
+    case 0: /* MAPVK_VK_TO_VSC */
+    case 4: /* MAPVK_VK_TO_VSC_EX */
+        k = key_by_vk(code, 0);
+        return !k ? 0 : type ? k->scan : k->scan & 0xFF;
+    case 1: /* MAPVK_VSC_TO_VK */
+    case 3: /* MAPVK_VSC_TO_VK_EX */
+        k = key_by_scan(code);
+        return k ? k->vk : 0;
+    case 2: /* MAPVK_VK_TO_CHAR: letters, digits */
+        k = key_by_vk(code, 0);
+        return k && !k->name[1] ? (uint32_t)(k->name[0] & ~(k->name[0] >= 'a' ? 0x20 : 0)) : 0;
+    }
+    return 0;
+}
+
+/* XTest on the display of $DISPLAY; libX11 and libXtst are loaded on the first SendInput. */
+typedef unsigned long KeySym;
+static struct {
+    void *display;
+    KeySym (*string_to_keysym)(const char *);
+    unsigned char (*keysym_to_keycode)(void *, KeySym);
+    KeySym (*keycode_to_keysym)(void *, unsigned char, int, int);
+    int (*fake_key)(void *, unsigned, int, unsigned long);
+    int (*sync)(void *, int);
+} x;
+
+static BOOL x_init(void)
+{
+    if (x.display) return 1;
+    void *x11 = dlopen("libX11.so.6", RTLD_NOW), *xtst = dlopen("libXtst.so.6", RTLD_NOW);
+    if (!x11 || !xtst) return 0;
+    void *(*open_display)(const char *) = (void *(*)(const char *))dlsym(x11, "XOpenDisplay");
+    x.string_to_keysym = (KeySym(*)(const char *))dlsym(x11, "XStringToKeysym");
+    x.keysym_to_keycode = (unsigned char (*)(void *, KeySym))dlsym(x11, "XKeysymToKeycode");
+    x.keycode_to_keysym = (KeySym(*)(void *, unsigned char, int, int))dlsym(x11, "XkbKeycodeToKeysym");
+    x.sync = (int (*)(void *, int))dlsym(x11, "XSync");
+    x.fake_key = (int (*)(void *, unsigned, int, unsigned long))dlsym(xtst, "XTestFakeKeyEvent");
+    if (open_display && x.string_to_keysym && x.keysym_to_keycode && x.keycode_to_keysym && x.sync && x.fake_key)
+        x.display = open_display(NULL);
+    return x.display != NULL;
+}
+
+/* INPUT as WinApi.User32 declares it: Type at 0, the KEYBDINPUT at 4 (Vk, Scan, Flags); the
+ * elements are size bytes apart. Only keyboard inputs are injected; returns how many were. */
+uint32_t SendInput(uint32_t count, const uint8_t *inputs, int32_t size)
+{
+    uint32_t sent = 0;
+    if (size < 12) return fail(ERROR_INVALID_PARAMETER);
+    pthread_mutex_lock(&lock);
+    if (!x_init()) {
+        pthread_mutex_unlock(&lock);
+        return fail(5); /* ERROR_ACCESS_DENIED: no X display to type into */
+    }
+    for (uint32_t i = 0; i < count; i++) {
+        const uint8_t *input = inputs + (size_t)i * size;
+        uint16_t vk, scan;
+        uint32_t type, flags;
+        memcpy(&type, input, 4);
+        memcpy(&vk, input + 4, 2);
+        memcpy(&scan, input + 6, 2);
+        memcpy(&flags, input + 8, 4);
+        if (type != 1) continue; /* INPUT_KEYBOARD */
+        int up = flags & 2, unicode = flags & 4; /* KEYEVENTF_KEYUP, KEYEVENTF_UNICODE */
+        const struct key *k = unicode ? NULL
+            : flags & 8 ? key_by_scan(scan | (flags & 1 ? 0xE000 : 0)) /* KEYEVENTF_SCANCODE, EXTENDEDKEY */
+            : key_by_vk(vk, flags & 1);
+        KeySym sym = unicode ? (scan < 0x100 ? scan : 0x1000000 | scan) : k ? x.string_to_keysym(k->name) : 0;
+        unsigned char code = sym ? x.keysym_to_keycode(x.display, sym) : 0;
+        if (!code) continue;
+        /* A character on the shifted level of its key is typed with Shift. */
+        unsigned char shift = unicode && !up && x.keycode_to_keysym(x.display, code, 0, 0) != sym
+            ? x.keysym_to_keycode(x.display, x.string_to_keysym("Shift_L")) : 0;
+        if (shift) x.fake_key(x.display, shift, 1, 0);
+        x.fake_key(x.display, code, !up, 0);
+        if (shift) x.fake_key(x.display, shift, 0, 0);
+        sent++;
+    }
+    x.sync(x.display, 0);
+    pthread_mutex_unlock(&lock);
+    return sent;
+}
+
 /* ---- vendor OpenSSL export ---- */
 
 /* Accepts the mode: the HID reports carry whole TLS records without it here. */
