@@ -96,7 +96,7 @@ BOOL FreeConsole(void) { return 1; }
 /* ---- kernel32: device handles ---- */
 
 /* Mono's FileStream only takes handles Mono opened: /dev/null is opened through System.IO.MonoIO,
- * then the connected device socket is dup2'ed onto that descriptor. */
+ * then the connected device socket is duplicated onto that descriptor. */
 typedef void *(*get_corlib_fn)(void);
 typedef void *(*class_from_name_fn)(void *, const char *, const char *);
 typedef void *(*method_from_name_fn)(void *, const char *, int);
@@ -175,7 +175,7 @@ void *CreateFileW(const WCHAR *name, uint32_t access, uint32_t share, void *secu
         d->handle = result && !exc ? *(intptr_t *)mono_unbox(result) : -1;
     } else
         d->handle = -1;
-    if (d->handle != -1 && dup2(fd, (int)d->handle) >= 0) {
+    if (d->handle != -1 && dup3(fd, (int)d->handle, O_CLOEXEC) >= 0) {
         d->next = devices;
         devices = d;
     } else {
@@ -250,8 +250,9 @@ BOOL HidD_GetSerialNumberString(void *h, WCHAR *b, uint32_t n) { return get_stri
 struct device_set { int count; char **paths; };
 typedef struct { uint32_t size; GUID guid; uint32_t flags; uintptr_t reserved; } SP_DEVICE_INTERFACE_DATA;
 
-/* A socket path is live while a process listens on it (flag __SO_ACCEPTCON in /proc/net/unix). */
-static int listening(const char *path)
+/* A socket is live while a process listens on it (flag __SO_ACCEPTCON in /proc/net/unix, which
+ * names it by the path it was bound to). */
+static int listening(const char *path, const char *real)
 {
     char line[512], *p;
     unsigned long flags;
@@ -260,7 +261,7 @@ static int listening(const char *path)
     while (f && !found && fgets(line, sizeof line, f)) {
         line[strcspn(line, "\n")] = 0;
         p = strrchr(line, ' ');
-        found = p && !strcmp(p + 1, path) && sscanf(line, "%*s %*s %*s %lx", &flags) == 1 && flags & 0x10000;
+        found = p && (!strcmp(p + 1, path) || !strcmp(p + 1, real)) && sscanf(line, "%*s %*s %*s %lx", &flags) == 1 && flags & 0x10000;
     }
     if (f) fclose(f);
     return found;
@@ -281,7 +282,7 @@ void *SetupDiGetClassDevsW(const GUID *guid, const WCHAR *enumerator, void *pare
         size_t len = strlen(e->d_name);
         if (len < 6 || strcmp(e->d_name + len - 5, ".info")) continue;
         snprintf(path, sizeof path, "%s/%.*s.sock", dir, (int)len - 5, e->d_name);
-        if (!realpath(path, real) || !listening(real)) continue;
+        if (!realpath(path, real) || !listening(path, real)) continue;
         set->paths = realloc(set->paths, (set->count + 1) * sizeof *set->paths);
         set->paths[set->count++] = strdup(real);
     }
