@@ -205,6 +205,7 @@ BOOL CloseHandle(void *handle)
         if ((*p)->handle == (intptr_t)handle) { d = *p; *p = d->next; break; }
     pthread_mutex_unlock(&lock);
     if (!d) return fail(ERROR_INVALID_HANDLE);
+    shutdown((int)d->handle, SHUT_RDWR); /* ends a read still waiting, as Windows cancels pending I/O */
     int32_t error = 0;
     void *args[] = { &d->handle, &error }, *exc = NULL;
     mono_invoke(monoio_close, NULL, args, &exc);
