@@ -490,7 +490,10 @@ namespace DalriLin
       None = 0,
       Extended = 1 << 0,
       Elevated = 1 << 1,
-      Repeatable = 1 << 2
+      Repeatable = 1 << 2,
+      InputPath = 1 << 3,
+      OutputPath = 1 << 4,
+      TaskIsEssential = 1 << 5
     }
 
     /// <summary>

@@ -59,7 +59,7 @@ namespace DalriLin
             checkBoxSilent.Text = Localization.GetBatchPageSilent(Culture);
 
             // Set the page state.
-            SetBatchPageState(TaskAction.ActionState.Start);
+            SetBatchPageState(TaskAction.ActionState.Run);
 
             // Validate the current selection.
             ValidateBatchPage();
@@ -119,7 +119,7 @@ namespace DalriLin
             checkBoxSilent.Checked = false;
 
             // Set the page state to Initial.
-            SetBatchPageState(TaskAction.ActionState.None);
+            SetBatchPageState(TaskAction.ActionState.Reset);
         }
 
         /// <summary>Validates the CreateBatch page.</summary>
@@ -169,7 +169,7 @@ namespace DalriLin
             switch (state)
             {
                 // Initial state, after a bad selection, or after recall.
-                case TaskAction.ActionState.None:
+                case TaskAction.ActionState.Reset:
                     // Enable wizard buttons.
                     wizpgBatch.AllowBack = true;
                     wizpgBatch.AllowCancel = true;
@@ -180,7 +180,7 @@ namespace DalriLin
                     break;
 
                 // Starting a long-running task.
-                case TaskAction.ActionState.Start:
+                case TaskAction.ActionState.Run:
                     // Re-enable wizard buttons.
                     wizpgBatch.AllowCancel = true;
                     wizpgBatch.ShowCancel = true;
@@ -189,26 +189,26 @@ namespace DalriLin
                     break;
 
                 // Updating incremental task.
-                case TaskAction.ActionState.Continue:
+                case TaskAction.ActionState.Working:
                     SetBatchStatus(message);
                     // Clear the result.
                     SetBatchResult((string)null);
                     break;
 
                 // Cancelled task.
-                case TaskAction.ActionState.Cancelled:
+                case TaskAction.ActionState.Canceled:
                     // Cancelled and Failed leave the buttons alone, so the user can fix the path
                     // and generate again.
                     SetBatchResult(StateImage.GetImage(state, StateImage.Size.Medium), message);
                     break;
 
                 // Successful task or run, empty wizard page.
-                case TaskAction.ActionState.Done:
-                // Done, Success and Empty end the page. Clearing AllowBack makes wizpgBatch_Commit
+                case TaskAction.ActionState.Finished:
+                // Finished, Succeeded and Warning end the page. Clearing AllowBack makes wizpgBatch_Commit
                 // stop intercepting, so the next click, now labelled Finished, closes the wizard
                 // instead of writing again.
-                case TaskAction.ActionState.Success:
-                case TaskAction.ActionState.Empty:
+                case TaskAction.ActionState.Succeeded:
+                case TaskAction.ActionState.Warning:
                     // Disable wizard buttons.
                     wizpgBatch.AllowBack = false;
                     wizpgBatch.AllowCancel = false;

@@ -68,7 +68,7 @@ namespace DalriLin
             InitFinishPage(wizpgExecute, FinishButtonType.Finished);
             // Start disables Back, Next and Cancel before the task begins, so the page cannot be
             // left until a final state arrives.
-            SetExecutionPageState(TaskAction.ActionState.Start);
+            SetExecutionPageState(TaskAction.ActionState.Run);
 
             // The handler returns to the wizard at the first await; later page updates arrive
             // through StateChanged.
@@ -92,7 +92,7 @@ namespace DalriLin
         private void ResetExecutionPage()
         {
             // Set the page to its initial state.
-            SetExecutionPageState(TaskAction.ActionState.None);
+            SetExecutionPageState(TaskAction.ActionState.Reset);
         }
 
         /// <summary>Run the task.</summary>
@@ -127,7 +127,7 @@ namespace DalriLin
             switch (state)
             {
                 // Initial state.
-                case TaskAction.ActionState.None:
+                case TaskAction.ActionState.Reset:
                     // Disable wizard buttons.
                     wizpgExecute.AllowNext = false;
                     wizpgExecute.AllowBack = false;
@@ -139,7 +139,7 @@ namespace DalriLin
                     break;
 
                 // Starting a long-running task.
-                case TaskAction.ActionState.Start:
+                case TaskAction.ActionState.Run:
                     // Disable wizard buttons.
                     wizpgExecute.AllowNext = false;
                     wizpgExecute.AllowBack = false;
@@ -152,7 +152,7 @@ namespace DalriLin
                     break;
 
                 // Updating progress.
-                case TaskAction.ActionState.Continue:
+                case TaskAction.ActionState.Working:
                     // Show current progress.
                     UpdateProgress(progress, message);
                     // The result icon is requested only when RunTaskMessage is set. Otherwise the
@@ -161,7 +161,7 @@ namespace DalriLin
                     break;
 
                 // Cancelled task.
-                case TaskAction.ActionState.Cancelled:
+                case TaskAction.ActionState.Canceled:
                     // Enable wizard buttons to allow return.
                     wizpgExecute.AllowNext = false;
                     // Cancelled brings back Back and Cancel so the user can change the settings
@@ -176,11 +176,11 @@ namespace DalriLin
                     break;
 
                 // Successful task or run, empty wizard page.
-                case TaskAction.ActionState.Done:
-                // Done, Success and Empty all count as success: only Next is enabled, and on this
+                case TaskAction.ActionState.Finished:
+                // Finished, Succeeded and Warning all count as success: only Next is enabled, and on this
                 // finish page it ends the wizard.
-                case TaskAction.ActionState.Success:
-                case TaskAction.ActionState.Empty:
+                case TaskAction.ActionState.Succeeded:
+                case TaskAction.ActionState.Warning:
                     // Enable wizard buttons to allow continue.
                     wizpgExecute.AllowNext = true;
                     wizpgExecute.AllowBack = false;

@@ -89,7 +89,7 @@ namespace DalriLin
             labelSavePath.Text = SaveToFolder ? Localization.GetFolderPagePath(Culture) : Localization.GetFilePagePath(Culture);
 
             // Set the page state to Start.
-            SetSavePageState(TaskAction.ActionState.Start);
+            SetSavePageState(TaskAction.ActionState.Run);
 
             // Validate the current selection.
             ValidateSavePage();
@@ -148,7 +148,7 @@ namespace DalriLin
             textBoxSavePath.Text = Defaults?.OutputPath ?? string.Empty;
 
             // Set the page state to Initial.
-            SetSavePageState(TaskAction.ActionState.None);
+            SetSavePageState(TaskAction.ActionState.Reset);
         }
 
         /// <summary>Validates the SavePath page.</summary>
@@ -175,7 +175,7 @@ namespace DalriLin
 
             // Disable form closing until the task is completed.
             NoClose = true;
-            // Attached before RunTask so that every state it reports, including Done, reaches the
+            // Attached before RunTask so that every state it reports, including Succeeded, reaches the
             // page.
             _settings.StateChanged += (sender, e) => SetSavePageState(e.State, e.Message);
 
@@ -195,7 +195,7 @@ namespace DalriLin
             switch (state)
             {
                 // Initial state.
-                case TaskAction.ActionState.None:
+                case TaskAction.ActionState.Reset:
                     // Enable wizard buttons.
                     wizpgSave.AllowBack = true;
                     // Only the buttons are set here; AllowNext stays under the control of
@@ -208,7 +208,7 @@ namespace DalriLin
                     break;
 
                 // Starting a long-running task.
-                case TaskAction.ActionState.Start:
+                case TaskAction.ActionState.Run:
                     // Re-enable wizard buttons.
                     wizpgSave.AllowCancel = true;
                     // Start leaves AllowBack as it was and clears any earlier result.
@@ -218,7 +218,7 @@ namespace DalriLin
                     break;
 
                 // Updating incremental task.
-                case TaskAction.ActionState.Continue:
+                case TaskAction.ActionState.Working:
                     // Continue replaces the status text and clears any earlier result.
                     SetSaveStatus(message);
                     // Clear the result.
@@ -226,19 +226,19 @@ namespace DalriLin
                     break;
 
                 // Cancelled task.
-                case TaskAction.ActionState.Cancelled:
+                case TaskAction.ActionState.Canceled:
                     // Cancelled and Failed leave the buttons untouched, so the user can change the
                     // path and press Generate again.
                     SetSaveResult(StateImage.GetImage(state, StateImage.Size.Medium), message);
                     break;
 
                 // Successful task or run, empty wizard page.
-                case TaskAction.ActionState.Done:
-                // Done, Success and Empty end the save. Clearing AllowBack makes wizpgSave_Commit
+                case TaskAction.ActionState.Finished:
+                // Finished, Succeeded and Warning end the save. Clearing AllowBack makes wizpgSave_Commit
                 // stop intercepting, so the next click, now labelled Finished, closes the wizard
                 // instead of saving again.
-                case TaskAction.ActionState.Success:
-                case TaskAction.ActionState.Empty:
+                case TaskAction.ActionState.Succeeded:
+                case TaskAction.ActionState.Warning:
                     // Disable wizard buttons.
                     wizpgSave.AllowBack = false;
                     wizpgSave.AllowCancel = false;

@@ -208,6 +208,14 @@ namespace DalriLin
             if (settings?.OutputPath != null) settings.OutputPath = textBoxSavePath.Text;
         }
 
+        /// <summary>Gets the task settings: the <see cref="Defaults"/> with the page values applied.</summary>
+        /// <returns>The task settings, or null without <see cref="Defaults"/>.</returns>
+        protected virtual WizardSettings GetSettings()
+        {
+            AddSettings(Defaults);
+            return Defaults;
+        }
+
         /// <summary>Resets the wizard (when it has been advanced past its Start page).</summary>
         /// <param name="mode">The selected wizard task.</param>
         protected virtual void ResetWizardSettings(WizardTask mode)
@@ -224,10 +232,10 @@ namespace DalriLin
         protected virtual void ResetWizardActions()
         {
             // Erase results from the run, but keep the new parameters.
-            SetSavePageState(TaskAction.ActionState.None);
+            SetSavePageState(TaskAction.ActionState.Reset);
             // Results are cleared but the entered paths stay, so a repeat reuses them.
-            SetExecutionPageState(TaskAction.ActionState.None);
-            SetBatchPageState(TaskAction.ActionState.None);
+            SetExecutionPageState(TaskAction.ActionState.Reset);
+            SetBatchPageState(TaskAction.ActionState.Reset);
             // Clear the task specific values.
             ResetWizardSheet();
         }

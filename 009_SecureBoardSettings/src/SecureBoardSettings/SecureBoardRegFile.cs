@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using CommonLib;
-using static Localization.Localization;
+using static LocalizationLib.Localization;
 
 namespace SecureBoardSettings
 {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using DalriLin;
 using CommonLib;
 using Microsoft.Win32;
-using static Localization.Localization;
+using static LocalizationLib.Localization;
 
 namespace SecureBoardSettings
 {
@@ -22,8 +22,8 @@ namespace SecureBoardSettings
         /// system shows it in a .reg file, and the plain form is the one opened through
         /// RegistryView.Registry32.
         /// </summary>
-        private const string regKey64 = @"SOFTWARE\WOW6432Node\Cherry\SecureBoard";
-        private const string regKey32 = @"SOFTWARE\Cherry\SecureBoard";
+        private const string regKey64 = @"SOFTWARE\WOW6432Node\Callarix\SecureBoard";
+        private const string regKey32 = @"SOFTWARE\Callarix\SecureBoard";
 
         public const string BlockInputRegName = "BlockInputCondition";
         public const string LogLevelRegName = "LogLevel";

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using AeroWizard;
 using DalriLin;
 using CommonLib;
-using static Localization.Localization;
+using static LocalizationLib.Localization;
 
 namespace SecureBoardSettings
 {
@@ -53,11 +53,11 @@ namespace SecureBoardSettings
 
             this.DefineTask(SettingsTask.ExportSettings,
                 _(@"&Export SECURE BOARD settings"), wizpgSettings,
-                ProgressStyle.Record,
+                ProgressStyle.Snake,
                 _(@"Export SECURE BOARD settings to a registry file."));
             this.DefineTask(SettingsTask.ImportSettings,
                 _(@"&Import SECURE BOARD settings"), wizpgLoad,
-                ProgressStyle.Record,
+                ProgressStyle.Snake,
                 _(@"Import SECURE BOARD settings from a registry file."));
 
             // Translation runs after the tasks are defined so their captions are localized as
