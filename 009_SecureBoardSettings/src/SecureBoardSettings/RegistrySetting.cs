@@ -430,11 +430,11 @@ namespace SecureBoardSettings
         /// <summary>
         /// Environment names are kept unexpanded so an ExpandString is written back with its %VAR%
         /// references intact. The kind is only queried when a value exists, because querying a
-        /// missing name would throw.
+        /// missing name would throw. A missing key (null) reads as no value.
         /// </summary>
         public void Read(RegistryKey key)
         {
-            Value = key.GetValue(Name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            Value = key?.GetValue(Name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
             Type = HasValue ? key.GetValueKind(Name) : RegistryValueKind.None;
         }
 

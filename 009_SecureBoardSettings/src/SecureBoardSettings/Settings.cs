@@ -167,7 +167,7 @@ namespace SecureBoardSettings
         public void ReadSbSettings()
         {
             // Opens the 32-bit view so the same data is reached on 32- and 64-bit Windows. If the
-            // key is absent, OpenSubKey returns null and Read throws.
+            // key is absent, OpenSubKey returns null and every setting reads as absent.
             using (var key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(regKey32))
             {
                 foreach (var setting in _settings)

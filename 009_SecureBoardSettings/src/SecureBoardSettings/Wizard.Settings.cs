@@ -459,9 +459,9 @@ namespace SecureBoardSettings
         {
             SettingsTask mode = (this.Mode as SettingsTask)!;
 
-            // Next page depends on task; otherwise, default
-            // next page is used.
-            this.wizpgSettings.NextPage = mode.Export ? this.wizpgSave : mode.Import ? wizpgExecute : null;
+            // Next page depends on task (a recorded import goes on to the batch page); otherwise,
+            // default next page is used.
+            this.wizpgSettings.NextPage = mode.Export ? this.wizpgSave : mode.Import ? (this.RecordingMode ? this.wizpgBatch : wizpgExecute) : null;
 
             this.wizpgBatch.Text =
                 mode.Export ?
