@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyCompany(AssemblyAttributeInfo.CompanyName)]
 [assembly: AssemblyFileVersion(AssemblyAttributeInfo.FileVersion)]
 [assembly: AssemblyInformationalVersion(AssemblyAttributeInfo.ProductVersion)]
+[assembly: InternalsVisibleTo("Tests")]
 
 
 internal static class AssemblyAttributeInfo
