@@ -82,7 +82,11 @@ namespace SecureBoardSettings
                     // The values are filled as the wizard fills them: from the registry for export,
                     // from the file for import.
                     if (defaults.TaskAction == SettingsTask.ExportSettings)
+                    {
                         defaults.ReadSbSettings();
+                        // Through the setter, as from the settings page, so the CA is exported as binary.
+                        defaults.CertificateAuthority = defaults.CertificateAuthority;
+                    }
                     else if (defaults.TaskAction == SettingsTask.ImportSettings)
                     {
                         var file = SecureBoardRegFile.Load(defaults.InputPath);
