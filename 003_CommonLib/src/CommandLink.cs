@@ -38,6 +38,11 @@ namespace CommonLib
             }
         }
 
+        /// <summary>
+        /// The accessible name is the button's text, as callers read it for the task's title.
+        /// </summary>
+        protected override AccessibleObject CreateAccessibilityInstance() => new CommandLinkAccessibleObject(this);
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
@@ -63,6 +68,17 @@ namespace CommonLib
 
             if (Focused)
                 ControlPaint.DrawFocusRectangle(g, new Rectangle(3, 3, Width - 6, Height - 6));
+        }
+
+        private class CommandLinkAccessibleObject : ControlAccessibleObject
+        {
+            public CommandLinkAccessibleObject(CommandLink owner) : base(owner) { }
+
+            public override string Name
+            {
+                get => Owner.AccessibleName ?? Owner.Text;
+                set => Owner.AccessibleName = value;
+            }
         }
     }
 }

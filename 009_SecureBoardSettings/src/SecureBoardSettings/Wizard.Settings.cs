@@ -463,7 +463,7 @@ namespace SecureBoardSettings
             // default next page is used.
             this.wizpgSettings.NextPage = mode.Export ? this.wizpgSave : mode.Import ? (this.RecordingMode ? this.wizpgBatch : wizpgExecute) : null;
 
-            this.wizpgBatch.Text =
+            this.wizpgSettings.Text =
                 mode.Export ?
                     _(@"Select Settings to Export") :
                 mode.Import ? _(@"Select Settings to Import") : null;
