@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using AeroWizard;
 using DalriLin;
 using CommonLib;
-using static Localization.Localization;
+using static LocalizationLib.Localization;
 
 namespace SecureBoardSettings
 {
@@ -53,11 +53,11 @@ namespace SecureBoardSettings
 
             this.DefineTask(SettingsTask.ExportSettings,
                 _(@"&Export SECURE BOARD settings"), wizpgSettings,
-                ProgressStyle.Record,
+                ProgressStyle.Snake,
                 _(@"Export SECURE BOARD settings to a registry file."));
             this.DefineTask(SettingsTask.ImportSettings,
                 _(@"&Import SECURE BOARD settings"), wizpgLoad,
-                ProgressStyle.Record,
+                ProgressStyle.Snake,
                 _(@"Import SECURE BOARD settings from a registry file."));
 
             // Translation runs after the tasks are defined so their captions are localized as
@@ -459,11 +459,11 @@ namespace SecureBoardSettings
         {
             SettingsTask mode = (this.Mode as SettingsTask)!;
 
-            // Next page depends on task; otherwise, default
-            // next page is used.
-            this.wizpgSettings.NextPage = mode.Export ? this.wizpgSave : mode.Import ? wizpgExecute : null;
+            // Next page depends on task (a recorded import goes on to the batch page); otherwise,
+            // default next page is used.
+            this.wizpgSettings.NextPage = mode.Export ? this.wizpgSave : mode.Import ? (this.RecordingMode ? this.wizpgBatch : wizpgExecute) : null;
 
-            this.wizpgBatch.Text =
+            this.wizpgSettings.Text =
                 mode.Export ?
                     _(@"Select Settings to Export") :
                 mode.Import ? _(@"Select Settings to Import") : null;
