@@ -56,7 +56,7 @@ namespace CommonLib
 
         private void UpdateWatermark()
         {
-            if (Handle != IntPtr.Zero)
+            if (IsHandleCreated)
             {
                 // A wParam of 1 keeps the hint visible while focused; 0 hides it on focus.
                 SendMessage(Handle, WindowMessage.EM_SETCUEBANNER, _showFocused ? 1 : 0, _watermarkText);
