@@ -127,14 +127,17 @@ class Session:
                 if not self.connected:
                     self.tls.do_handshake()
                     self.connected = True
-                    log('TLS session up, certificate', 'user' if self.device.personalized() else 'device')
+                    log('TLS session up,', self.tls.cipher()[0] + ', certificate', 'user' if self.device.personalized() else 'device')
                 while True:
-                    self.plain += self.tls.read(16384)
+                    data = self.tls.read(16384)
+                    if not data:
+                        raise ssl.SSLZeroReturnError('closed by the host')
+                    self.plain += data
             except ssl.SSLWantReadError:
                 pass
-            except (ssl.SSLError, ssl.SSLZeroReturnError) as e:
+            except ssl.SSLError as e:
                 self.flush()
-                log('TLS session ended:', e)
+                log('TLS session ended:', e.args[-1])
                 self.reset()
                 return False
             self.flush()
