@@ -76,7 +76,6 @@ namespace Tests.Common
             Assert.Equal(new byte[] { 0, 11, 12, 13, 14 }, editor.GetData());
             Assert.Equal(new[] { 1, 1 }, new[] { hex.SelectedCells.Count, chr.SelectedCells.Count });
             Assert.Throws<ArgumentException>(() => editor.Remove(5));
-            await Task.Yield();
         });
 
         [Fact]
@@ -98,7 +97,6 @@ namespace Tests.Common
             // A wider gap narrows the ASCII grid, so fewer columns fit.
             editor.PanelSpacing = 30;
             Assert.Equal(new[] { 30, 1, fit - 1 }, new[] { chr.Left - hex.Right, spacingChanged, editor.ActualColumns });
-            await Task.Yield();
         });
     }
 }
