@@ -27,7 +27,7 @@ def log(*args):
 
 class Device:
     def __init__(self, args):
-        self.args, self.dir = args, args.state
+        self.dir = args.state
         self.firmware = bytes(int(p) for p in args.firmware.split('.'))
         if len(self.firmware) != 4:
             sys.exit('--firmware needs four numbers, e.g. 1.2.3.4')
@@ -220,13 +220,17 @@ def serve_hid(device, conn):
                 remaining = 5 + (report[3] << 8 | report[4])
             part = report[:remaining]
             remaining -= len(part)
-            if not session.feed(part):
-                remaining = 0
+            session.feed(part)
     except OSError as e:
         log('HID connection:', e)
     finally:
         session.stop()
         conn.close()
+
+
+def accept_tcp(device, server):
+    while True:
+        threading.Thread(target=serve_tcp, args=(device, server.accept()[0]), daemon=True).start()
 
 
 def serve_tcp(device, conn):
@@ -290,33 +294,34 @@ def main():
     folder = os.environ.get('SECUREBOARD_HID_DIR', '/tmp/secureboard-hid')
     os.makedirs(folder, exist_ok=True)
     info, sock = os.path.join(folder, name + '.info'), os.path.join(folder, name + '.sock')
-    signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
+    for signum in (signal.SIGTERM, signal.SIGINT):
+        signal.signal(signum, lambda *_: sys.exit(0))
     created = []
+
+    def listen(path, kind):
+        if os.path.exists(path):
+            os.remove(path)
+        server = socket.socket(socket.AF_UNIX, kind)
+        server.bind(path)
+        created.append(path)
+        server.listen(4)
+        return server
+
     try:
         if args.tcp:
-            tcp = socket.create_server(('127.0.0.1', args.tcp))
-            threading.Thread(target=lambda: [threading.Thread(target=serve_tcp, args=(device, tcp.accept()[0]), daemon=True).start()
-                                             for _ in iter(int, 1)], daemon=True).start()
-        for path, kind in ((control, socket.SOCK_STREAM), (sock, socket.SOCK_SEQPACKET)):
-            if os.path.exists(path):
-                os.remove(path)
-            server = socket.socket(socket.AF_UNIX, kind)
-            server.bind(path)
-            created.append(path)
-            server.listen(4)
-            if kind == socket.SOCK_STREAM:
-                threading.Thread(target=serve_control, args=(device, server), daemon=True).start()
-                with open(info + '.tmp', 'w') as f:
-                    f.write('vendor=0x046A\nproduct=0x01A2\nversion=0x0100\nmanufacturer=%s\nproduct_string=SKM\nserial=%s\n'
-                            % (args.manufacturer, args.serial))
-                os.rename(info + '.tmp', info)
-                created.append(info)
+            threading.Thread(target=accept_tcp, args=(device, socket.create_server(('127.0.0.1', args.tcp))), daemon=True).start()
+        threading.Thread(target=serve_control, args=(device, listen(control, socket.SOCK_STREAM)), daemon=True).start()
+        with open(info + '.tmp', 'w') as f:
+            f.write('vendor=0x046A\nproduct=0x01A2\nversion=0x0100\nmanufacturer=%s\nproduct_string=SKM\nserial=%s\n'
+                    % (args.manufacturer, args.serial))
+        os.rename(info + '.tmp', info)
+        created.append(info)
+        # The socket comes last: once it exists, the device is ready.
+        server = listen(sock, socket.SOCK_SEQPACKET)
         log('ready:', sock, 'state', args.state, 'personalized' if device.personalized() else 'not personalized')
         while True:
             conn, _ = server.accept()
             serve_hid(device, conn)
-    except KeyboardInterrupt:
-        pass
     finally:
         for path in created:
             os.remove(path)
