@@ -11,6 +11,8 @@ using static LocalizationLib.Localization;
 using SettingsLib;
 using OpenSsl;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace DevicePersonalization
 {
 	using static CommonLib.ConsoleIO;

@@ -1,0 +1,302 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using AeroWizard;
+using CommonLib;
+using DevicePersonalization;
+using Xunit;
+
+namespace Tests.DevicePersonalization
+{
+    /// <summary>A certificate authority made once through Personalization, shared by the tests.</summary>
+    public class CaFixture
+    {
+        public const string Password = "ca secret";
+        public readonly string Cert = Dp.Temp(".crt"), Key = Dp.Temp(".key");
+
+        public CaFixture()
+        {
+            var ca = new Personalization
+            {
+                PersonalizationTask = Personalization.Task.CreateCertificateAuthority, Country = "DE", CommonName = "Test CA",
+                Organization = "Org", SaveCertFile = Cert, SaveKeyFile = Key, SavePassword = Password
+            };
+            Assert.True(ca.RunTaskAsync().Result);
+        }
+    }
+
+    /// <summary>Helpers: 002's Program and Wizard as a user drives them.</summary>
+    internal static class Dp
+    {
+        /// <summary>A scratch file named relative to the working folder: the command line takes a leading '/' for an option.</summary>
+        public static string Temp(string ext) => Uri.UnescapeDataString(new Uri(Environment.CurrentDirectory + "/").MakeRelativeUri(new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext))).ToString());
+
+        /// <summary>Program.Main in a fresh process state, with its stdout and stderr.</summary>
+        public static (int Code, string Out, string Err) Run(params string[] args)
+        {
+            Reset();
+            TextWriter so = Console.Out, se = Console.Error, o = new StringWriter(), e = new StringWriter();
+            Console.SetOut(o);
+            Console.SetError(e);
+            try { return (Program.Main(args), o.ToString(), e.ToString()); }
+            finally { Console.SetOut(so); Console.SetError(se); }
+        }
+
+        /// <summary>What Main sets up from its command line, as in a new process.</summary>
+        public static void Reset(bool extended = false, string recordingTarget = null)
+        {
+            typeof(Program).GetProperty("Defaults").SetValue(null, new Personalization());
+            typeof(Program).GetProperty("ExtendedWizardMode").SetValue(null, extended);
+            typeof(Program).GetProperty("RecordingTarget").SetValue(null, recordingTarget);
+        }
+
+        /// <summary>The arguments of a recorded batch line, split as the Windows command line does for unescaped quotes.</summary>
+        public static string[] BatchArgs(string file) =>
+            Regex.Matches(File.ReadAllText(file), "\"[^\"]*\"|\\S+").Cast<Match>().Skip(1).Select(m => m.Value.Trim('"')).ToArray();
+
+        public static (int Code, string Out) OpenSsl(string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("openssl", args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
+            {
+                var output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                return (p.ExitCode, output);
+            }
+        }
+
+        internal static Wizard Open(bool extended = false, string recordingTarget = null)
+        {
+            Reset(extended, recordingTarget);
+            var wizard = new Wizard();
+            wizard.Show();
+            Pump();
+            return wizard;
+        }
+
+        public static void Pump(Func<bool> until = null)
+        {
+            for (int i = 0; i < 1000 && !(until?.Invoke() ?? i >= 5); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        public static T Find<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+
+        public static void Set(Control form, string name, string text) => Find<Control>(form, name).Text = text;
+
+        public static void Task(Control form, string caption)
+        {
+            Find<WizardPage>(form, "wizpgTask").Controls.OfType<CommandLink>().Single(c => c.Text == caption).PerformClick();
+            Pump();
+        }
+
+        /// <summary>Next (or Finish), as the button does it: only when the page allows it.</summary>
+        public static void Next(Control form, string page)
+        {
+            Assert.True(Find<WizardPage>(form, page).AllowNext, page);
+            Find<WizardControl>(form, "wizardCtrl").NextPage();
+            Pump();
+        }
+    }
+
+    public class DevicePersonalizationTests : IClassFixture<CaFixture>
+    {
+        private readonly CaFixture _ca;
+
+        public DevicePersonalizationTests(CaFixture ca) => _ca = ca;
+
+        [Fact]
+        public void HelpPrintsTheOptionsAndExitsZero()
+        {
+            var r = Dp.Run("/help");
+            Assert.Equal(0, r.Code);
+            Assert.Contains("[/Task <personalization task> [/silent]]", r.Out);
+        }
+
+        [Fact]
+        public void SilentCreateCAWritesCertificateAndEncryptedKeyAndStoresThePaths()
+        {
+            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            var r = Dp.Run("/Task", "CreateCA", "/silent", "/Country", "FR", "/CommonName", "Silent CA", "/Organization", "Org",
+                "/OrganizationUnit", "Unit", "/ValidDays", "30", "/SaveCertificate", cert, "/SavePrivateKey", key, "/SavePassword", "pw");
+            Assert.Equal(0, r.Code);
+            Assert.Contains("Silent action in state Working: generating certificate authority...", r.Out);
+            Assert.Contains("Silent action in state Succeeded", r.Out);
+            Assert.Contains("C = FR, O = Org, CN = Silent CA, OU = Unit", Dp.OpenSsl($"x509 -noout -subject -in {cert}").Out);
+            Assert.Equal(0, Dp.OpenSsl($"pkey -noout -passin pass:pw -in {key}").Code);
+            Assert.NotEqual(0, Dp.OpenSsl($"pkey -noout -passin pass:other -in {key}").Code);
+            var settings = Program.SystemSettings;
+            Assert.Equal(new[] { cert, key }, new[] { settings.CertificateAuthorityCertificateFile, settings.CertificateAuthorityPrivateKeyFile });
+        }
+
+        [Fact]
+        public void SilentCreateUserCertificateIsSignedByTheCAAndAWrongPasswordFails()
+        {
+            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string[] args = { "/Task", "CreateCertificate", "/silent", "/LoadCertificate", _ca.Cert, "/LoadPrivateKey", _ca.Key, "/LoadPassword", CaFixture.Password,
+                "/Country", "DE", "/CommonName", "User", "/Organization", "Org", "/SaveCertificate", cert, "/SavePrivateKey", key };
+            Assert.Equal(0, Dp.Run(args).Code);
+            Assert.Contains(": OK", Dp.OpenSsl($"verify -CAfile {_ca.Cert} {cert}").Out);
+
+            args[8] = "wrong";
+            var r = Dp.Run(args);
+            Assert.NotEqual(0, r.Code);
+            Assert.Contains("Private key decryption failed", r.Err);
+        }
+
+        [Fact]
+        public void SilentWithoutAValidTaskExitsTwoAndBadOptionsAreReportedAndSkipped()
+        {
+            Assert.Equal(2, Dp.Run("/silent").Code);
+            var r = Dp.Run("/silent", "/Bogus", "/ValidDays", "many", "/Task", "Foo", "/Country");
+            Assert.Equal(2, r.Code);
+            foreach (var line in new[] { "Ignored invalid command line option: Bogus", "Argument 'many' is not a number - Ignored command line option: ValidDays",
+                "Invalid task 'Foo' - Ignored command line option: Task", "Missing argument - Ignored command line option: Country",
+                "No valid task operation specified on command line for silent mode" })
+                Assert.Contains(line, r.Err);
+        }
+
+        [Fact]
+        public void WizardCreatesACAPageByPageAndMarksBadEntries()
+        {
+            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            using (var w = Dp.Open())
+            {
+                Assert.Equal(new[] { true, true, false, false }, new[] { "clCreateCA", "clInstallNewCert", "clCreateCert", "clInstallExistingCert" }.Select(n => Dp.Find<Control>(w, n).Visible));
+                Dp.Task(w, "Create Certificate Authority");
+                Dp.Set(w, "textBoxCountry", "D");
+                Dp.Set(w, "textBoxCommonName", "Wizard CA");
+                Dp.Set(w, "textBoxOrganization", "Org");
+                Assert.False(Dp.Find<WizardPage>(w, "wizpgCert").AllowNext);
+                Assert.Equal("!", Dp.Find<Label>(w, "labelCountryStatus").Text);
+                Dp.Set(w, "textBoxCountry", "DE");
+                Dp.Next(w, "wizpgCert");
+
+                Dp.Set(w, "textBoxSaveCertFile", cert);
+                Dp.Set(w, "textBoxSaveKeyFile", key);
+                Dp.Set(w, "textBoxSavePassword", "pw");
+                Dp.Set(w, "textBoxConfirmPassword", "px");
+                Assert.False(Dp.Find<WizardPage>(w, "wizpgSave").AllowNext);
+                Assert.Equal("!", Dp.Find<Label>(w, "labelConfirmPasswordStatus").Text);
+                Dp.Set(w, "textBoxConfirmPassword", "pw");
+                Dp.Next(w, "wizpgSave");
+                Assert.StartsWith("The certificate was written to file", Dp.Find<Label>(w, "labelSaveResult").Text);
+                Assert.NotNull(Dp.Find<PictureBox>(w, "pictureBoxSaveResult").Image);
+            }
+            Assert.Contains("CN = Wizard CA", Dp.OpenSsl($"x509 -noout -subject -in {cert}").Out);
+        }
+
+        [Fact]
+        public void ExtendedWizardCreatesAUserCertificate()
+        {
+            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            using (var w = Dp.Open(extended: true))
+            {
+                Dp.Task(w, "Create User Certificate");
+                Dp.Set(w, "textBoxLoadCertFile", _ca.Cert);
+                Dp.Set(w, "textBoxLoadKeyFile", _ca.Key);
+                Dp.Set(w, "textBoxLoadPassword", CaFixture.Password);
+                Dp.Next(w, "wizpgLoad");
+                Dp.Set(w, "textBoxCommonName", "Wizard User");
+                Dp.Set(w, "textBoxOrganization", "Org");
+                Dp.Next(w, "wizpgCert");
+                Dp.Set(w, "textBoxSaveCertFile", cert);
+                Dp.Set(w, "textBoxSaveKeyFile", key);
+                Dp.Next(w, "wizpgSave");
+                Assert.NotNull(Dp.Find<PictureBox>(w, "pictureBoxSaveResult").Image);
+            }
+            Assert.Contains(": OK", Dp.OpenSsl($"verify -CAfile {_ca.Cert} {cert}").Out);
+        }
+
+        [Fact]
+        public void RecordedBatchRunsTheSameTask()
+        {
+            string batch = Dp.Temp(".bat"), cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            using (var w = Dp.Open(recordingTarget: batch))
+            {
+                Dp.Task(w, "Create Certificate Authority");
+                Dp.Set(w, "textBoxCommonName", "Recorded CA");
+                Dp.Set(w, "textBoxOrganization", "Org");
+                Dp.Next(w, "wizpgCert");
+                Dp.Set(w, "textBoxSaveCertFile", cert);
+                Dp.Set(w, "textBoxSaveKeyFile", key);
+                Dp.Set(w, "textBoxSavePassword", "pw");
+                Dp.Set(w, "textBoxConfirmPassword", "pw");
+                Dp.Next(w, "wizpgSave");
+                Dp.Find<CheckBox>(w, "checkBoxSilent").Checked = true;
+                Dp.Next(w, "wizpgBatch");
+                Assert.Contains(batch, Dp.Find<Label>(w, "labelBatchResult").Text);
+            }
+            Assert.False(File.Exists(cert));
+            Assert.Equal(0, Dp.Run(Dp.BatchArgs(batch)).Code);
+            Assert.Contains("CN = Recorded CA", Dp.OpenSsl($"x509 -noout -subject -in {cert}").Out);
+        }
+
+        [Fact]
+        public void AboutBoxShowsTheCopyrightNotices()
+        {
+            using (var w = Dp.Open())
+            {
+                string notices = null;
+                var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    var about = Application.OpenForms.OfType<AboutBox>().FirstOrDefault();
+                    notices = about?.Controls.OfType<TextBox>().Single().Text;
+                    about?.Close();
+                };
+                timer.Start();
+                var message = Message.Create(w.Handle, 0x0112 /* WM_SYSCOMMAND */, (IntPtr)1, IntPtr.Zero);
+                typeof(Form).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { message });
+                timer.Dispose();
+                Assert.Contains("AeroWizard", notices);
+                Assert.Contains("OpenSSL", notices);
+            }
+        }
+
+        [Fact]
+        public void ValidateRemovesRejectedCharactersAndCutsTheCountry()
+        {
+            Assert.Equal("DE", SecureBoardCertificate.ValidateCountry("D-E1x"));
+            Assert.Equal("Board {SerialNumber} (1):.-", SecureBoardCertificate.ValidateCommonName("Board {SerialNumber} (1):.-", true));
+            Assert.Equal("Board SerialNumber", SecureBoardCertificate.ValidateCommonName("Board, {SerialNumber}", false));
+            Assert.Equal("Org (1), Inc.", SecureBoardCertificate.ValidateOrganization("Org_ (1), Inc.;{}"));
+        }
+
+        [Fact]
+        public void BatchCommandLineReadsBackThroughProgram()
+        {
+            var p = new Personalization
+            {
+                PersonalizationTask = Personalization.Task.InstallExisting, Country = "FR", CommonName = "Board {SerialNumber}", Organization = "Org (1), Inc",
+                OrganizationUnit = "Unit A", ValidDays = 42, LoadCertFile = "no such.crt", LoadKeyFile = "no.key", LoadPassword = "p w",
+                SaveCertFile = "s.crt", SaveKeyFile = "s.key", SavePassword = "sp", ClientRootCA = string.Empty
+            };
+            var batch = Dp.Temp(".bat");
+            Assert.True(p.CreateTaskBatch(batch, "app.exe", true, false));
+            Assert.Equal(1, Dp.Run(Dp.BatchArgs(batch)).Code); // runs silently and fails on the missing file
+            Func<Personalization, object[]> fields = x => new object[] { x.PersonalizationTask, x.Country, x.CommonName, x.Organization, x.OrganizationUnit,
+                x.ValidDays, x.LoadCertFile, x.LoadKeyFile, x.LoadPassword, x.SaveCertFile, x.SaveKeyFile, x.SavePassword, x.ClientRootCA };
+            Assert.Equal(fields(p), fields(Program.Defaults));
+        }
+
+        [Fact]
+        public void TasksReportTheDeclaredStates()
+        {
+            var states = new System.Collections.Generic.List<TaskAction.ActionState>();
+            var p = new Personalization();
+            p.StateChanged += (s, e) => states.Add(e.State);
+            Assert.True(p.CreateTaskBatch(Dp.Temp(".bat"), "app.exe", false, false));
+            Assert.False(p.CreateTaskBatch(Path.Combine(Dp.Temp(""), "x.bat"), "app.exe", false, false));
+            Assert.Equal(new[] { TaskAction.ActionState.Working, TaskAction.ActionState.Succeeded, TaskAction.ActionState.Working,
+                TaskAction.ActionState.Failed }, states.ToArray());
+        }
+    }
+}
