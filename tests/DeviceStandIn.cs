@@ -15,17 +15,15 @@ namespace Tests
 
         private readonly Process _process;
 
-        static DeviceStandIn() => Environment.SetEnvironmentVariable("SECUREBOARD_HID_DIR", HidDir);
-
         public DeviceStandIn(string serial, string firmware = "1.2.3.4", int tcpPort = 0)
         {
             Serial = serial;
+            Environment.SetEnvironmentVariable("SECUREBOARD_HID_DIR", HidDir);
             State = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py");
             var info = new ProcessStartInfo("python3", $"\"{script}\" --serial {serial} --firmware {firmware} --state \"{State}\""
                 + (tcpPort > 0 ? " --tcp " + tcpPort : ""))
             { UseShellExecute = false, RedirectStandardError = true };
-            info.EnvironmentVariables["SECUREBOARD_HID_DIR"] = HidDir;
             _process = Process.Start(info);
             var ready = new ManualResetEventSlim();
             _process.ErrorDataReceived += (s, e) => { if (e.Data?.Contains("ready:") == true) ready.Set(); };

@@ -66,6 +66,7 @@ namespace Tests.DevicePersonalization
         [Fact]
         public void WithoutADeviceTheTaskAndTheUploadPageReportItNotFound()
         {
+            Environment.SetEnvironmentVariable("SECUREBOARD_HID_DIR", DeviceStandIn.HidDir);
             var r = Dp.Run(InstallNew("/CommonName", "Board"));
             Assert.NotEqual(0, r.Code);
             Assert.Contains("Secure Keyboard not found!", r.Err);
