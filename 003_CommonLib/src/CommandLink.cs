@@ -39,7 +39,7 @@ namespace CommonLib
         }
 
         /// <summary>
-        /// The accessible name is the button's text, as callers read it for the task's title.
+        /// The accessible name is the button's text without its mnemonic mark, as callers read it for the task's title.
         /// </summary>
         protected override AccessibleObject CreateAccessibilityInstance() => new CommandLinkAccessibleObject(this);
 
@@ -60,8 +60,8 @@ namespace CommonLib
             var textColor = Enabled ? SystemColors.HotTrack : SystemColors.GrayText;
             using (var titleFont = new Font(Font.FontFamily, Font.Size * 1.25f, FontStyle.Regular))
             {
-                var titleSize = TextRenderer.MeasureText(g, Text, titleFont, new Size(Width - left - 10, 0), TextFormatFlags.WordBreak);
-                TextRenderer.DrawText(g, Text, titleFont, new Rectangle(left, 8, Width - left - 10, titleSize.Height), textColor, TextFormatFlags.WordBreak);
+                var titleSize = TextRenderer.MeasureText(g, Text, titleFont, new Size(Width - left - 10, 0), TextFormatFlags.WordBreak | TextFormatFlags.HidePrefix);
+                TextRenderer.DrawText(g, Text, titleFont, new Rectangle(left, 8, Width - left - 10, titleSize.Height), textColor, TextFormatFlags.WordBreak | TextFormatFlags.HidePrefix);
                 TextRenderer.DrawText(g, _noteText, Font, new Rectangle(left, 10 + titleSize.Height, Width - left - 10, Height - 12 - titleSize.Height),
                     Enabled ? ForeColor : SystemColors.GrayText, TextFormatFlags.WordBreak);
             }
@@ -76,7 +76,7 @@ namespace CommonLib
 
             public override string Name
             {
-                get => Owner.AccessibleName ?? Owner.Text;
+                get => Owner.AccessibleName ?? Owner.Text.Replace("&&", "\0").Replace("&", "").Replace("\0", "&");
                 set => Owner.AccessibleName = value;
             }
         }
