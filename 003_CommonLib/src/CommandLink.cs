@@ -38,6 +38,11 @@ namespace CommonLib
             }
         }
 
+        /// <summary>
+        /// The accessible name is the button's text without its mnemonic mark, as callers read it for the task's title.
+        /// </summary>
+        protected override AccessibleObject CreateAccessibilityInstance() => new CommandLinkAccessibleObject(this);
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
@@ -55,14 +60,25 @@ namespace CommonLib
             var textColor = Enabled ? SystemColors.HotTrack : SystemColors.GrayText;
             using (var titleFont = new Font(Font.FontFamily, Font.Size * 1.25f, FontStyle.Regular))
             {
-                var titleSize = TextRenderer.MeasureText(g, Text, titleFont, new Size(Width - left - 10, 0), TextFormatFlags.WordBreak);
-                TextRenderer.DrawText(g, Text, titleFont, new Rectangle(left, 8, Width - left - 10, titleSize.Height), textColor, TextFormatFlags.WordBreak);
+                var titleSize = TextRenderer.MeasureText(g, Text, titleFont, new Size(Width - left - 10, 0), TextFormatFlags.WordBreak | TextFormatFlags.HidePrefix);
+                TextRenderer.DrawText(g, Text, titleFont, new Rectangle(left, 8, Width - left - 10, titleSize.Height), textColor, TextFormatFlags.WordBreak | TextFormatFlags.HidePrefix);
                 TextRenderer.DrawText(g, _noteText, Font, new Rectangle(left, 10 + titleSize.Height, Width - left - 10, Height - 12 - titleSize.Height),
                     Enabled ? ForeColor : SystemColors.GrayText, TextFormatFlags.WordBreak);
             }
 
             if (Focused)
                 ControlPaint.DrawFocusRectangle(g, new Rectangle(3, 3, Width - 6, Height - 6));
+        }
+
+        private class CommandLinkAccessibleObject : ControlAccessibleObject
+        {
+            public CommandLinkAccessibleObject(CommandLink owner) : base(owner) { }
+
+            public override string Name
+            {
+                get => Owner.AccessibleName ?? Owner.Text.Replace("&&", "\0").Replace("&", "").Replace("\0", "&");
+                set => Owner.AccessibleName = value;
+            }
         }
     }
 }
