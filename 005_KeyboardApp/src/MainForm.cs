@@ -249,7 +249,7 @@ namespace KeyboardApp
                 // failures.
                 if (!await secureboard.SetRunning(true))
                 {
-                    throw new Exception("SecureBoard not personalized!");
+                    throw new IOException("SecureBoard not personalized!");
                 }
                 await secureboard.SetLeds(keyboard.NumLockState, keyboard.CapsLockState);
                 error = null;
