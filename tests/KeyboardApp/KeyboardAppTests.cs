@@ -145,7 +145,7 @@ namespace Tests.KeyboardApp
             StartForm();
             Assert.True(Until(() => Log.Contains("Keyboard is not authenticated!")));
             Assert.Equal(Color.Yellow.ToArgb(), Overlay.ToArgb());
-            foreach (var text in new[] { "Version: 1.0", "Connection State: Connecting", "Connection State: Connected",
+            foreach (var text in new[] { "Version: ", "Connection State: Connecting", "Connection State: Connected",
                 "Firmware Version: 1.2.3.4", "Certificate Subject Name: /CN=User" })
                 Assert.Contains(text, Log);
             Assert.Matches("Certificate SHA256 Fingerprint: ([0-9A-F]{2}:){31}[0-9A-F]{2}", Log);

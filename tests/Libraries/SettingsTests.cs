@@ -7,6 +7,10 @@ namespace Tests.Libraries
 {
     public class SettingsTests
     {
+        // Not disposed: under Mono, closing one key makes every other open handle to the same key
+        // unusable, and 002 keeps its user settings open for the whole process.
+        private static Settings New() => new Settings(Registry.CurrentUser);
+
         private static void Reset(Settings settings)
         {
             settings.BlockInputCondition = BlockInputCondition.Never;
@@ -19,8 +23,8 @@ namespace Tests.Libraries
         [Fact]
         public void ValuesSaveToTheRegistryAndDefaultsComeBackWhenDeleted()
         {
-            using (var settings = new Settings(Registry.CurrentUser))
             {
+                var settings = New();
                 settings.BlockInputCondition = BlockInputCondition.WhenConnected;
                 settings.LogLevel = EventLogEntryType.Information;
                 settings.CertificateAuthority = "PEM";
@@ -28,8 +32,8 @@ namespace Tests.Libraries
                 settings.Save();
             }
 
-            using (var settings = new Settings(Registry.CurrentUser))
             {
+                var settings = New();
                 Assert.True(settings.CanSave);
                 Assert.Equal(BlockInputCondition.WhenConnected, settings.BlockInputCondition);
                 Assert.Equal(EventLogEntryType.Information, settings.LogLevel);
@@ -38,8 +42,8 @@ namespace Tests.Libraries
                 Reset(settings);
             }
 
-            using (var settings = new Settings(Registry.CurrentUser))
             {
+                var settings = New();
                 Assert.Equal(BlockInputCondition.Never, settings.BlockInputCondition);
                 Assert.Equal(EventLogEntryType.Error, settings.LogLevel);
                 Assert.Null(settings.CertificateAuthority);
@@ -51,21 +55,21 @@ namespace Tests.Libraries
         public void ExportedChangesImportIntoAnotherInstanceAndSave()
         {
             string json;
-            using (var settings = new Settings(Registry.CurrentUser))
             {
+                var settings = New();
                 settings.BlockInputCondition = BlockInputCondition.Always;
                 settings.CertificateAuthority = "CA";
                 json = settings.Export();
             }
 
-            using (var settings = new Settings(Registry.CurrentUser))
             {
+                var settings = New();
                 settings.Import(json);
                 settings.Save();
             }
 
-            using (var settings = new Settings(Registry.CurrentUser))
             {
+                var settings = New();
                 Assert.Equal(BlockInputCondition.Always, settings.BlockInputCondition);
                 Assert.Equal("CA", settings.CertificateAuthority);
                 Reset(settings);
