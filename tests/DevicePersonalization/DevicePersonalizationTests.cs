@@ -74,36 +74,11 @@ namespace Tests.DevicePersonalization
             Reset(extended, recordingTarget);
             var wizard = new Wizard();
             wizard.Show();
-            Pump();
+            Forms.Pump();
             return wizard;
         }
 
-        public static void Pump(Func<bool> until = null)
-        {
-            for (int i = 0; i < 1000 && !(until?.Invoke() ?? i >= 5); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
-        public static T Find<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
-
-        public static void Set(Control form, string name, string text) => Find<Control>(form, name).Text = text;
-
-        public static void Task(Control form, string caption)
-        {
-            Find<WizardPage>(form, "wizpgTask").Controls.OfType<CommandLink>().Single(c => c.Text == caption).PerformClick();
-            Pump();
-        }
-
-        /// <summary>Next (or Finish), as the button does it: only when the page allows it.</summary>
-        public static void Next(Control form, string page)
-        {
-            Assert.True(Find<WizardPage>(form, page).AllowNext, page);
-            Find<WizardControl>(form, "wizardCtrl").NextPage();
-            Pump();
-        }
+        public static void Set(Control form, string name, string text) => Forms.Find<Control>(form, name).Text = text;
     }
 
     public class DevicePersonalizationTests : IClassFixture<CaFixture>
@@ -169,26 +144,26 @@ namespace Tests.DevicePersonalization
             string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
             using (var w = Dp.Open())
             {
-                Assert.Equal(new[] { true, true, false, false }, new[] { "clCreateCA", "clInstallNewCert", "clCreateCert", "clInstallExistingCert" }.Select(n => Dp.Find<Control>(w, n).Visible));
-                Dp.Task(w, "Create Certificate Authority");
+                Assert.Equal(new[] { true, true, false, false }, new[] { "clCreateCA", "clInstallNewCert", "clCreateCert", "clInstallExistingCert" }.Select(n => Forms.Find<Control>(w, n).Visible));
+                Forms.Task(w, "Create Certificate Authority");
                 Dp.Set(w, "textBoxCountry", "D");
                 Dp.Set(w, "textBoxCommonName", "Wizard CA");
                 Dp.Set(w, "textBoxOrganization", "Org");
-                Assert.False(Dp.Find<WizardPage>(w, "wizpgCert").AllowNext);
-                Assert.Equal("!", Dp.Find<Label>(w, "labelCountryStatus").Text);
+                Assert.False(Forms.Find<WizardPage>(w, "wizpgCert").AllowNext);
+                Assert.Equal("!", Forms.Find<Label>(w, "labelCountryStatus").Text);
                 Dp.Set(w, "textBoxCountry", "DE");
-                Dp.Next(w, "wizpgCert");
+                Forms.Next(w, "wizpgCert");
 
                 Dp.Set(w, "textBoxSaveCertFile", cert);
                 Dp.Set(w, "textBoxSaveKeyFile", key);
                 Dp.Set(w, "textBoxSavePassword", "pw");
                 Dp.Set(w, "textBoxConfirmPassword", "px");
-                Assert.False(Dp.Find<WizardPage>(w, "wizpgSave").AllowNext);
-                Assert.Equal("!", Dp.Find<Label>(w, "labelConfirmPasswordStatus").Text);
+                Assert.False(Forms.Find<WizardPage>(w, "wizpgSave").AllowNext);
+                Assert.Equal("!", Forms.Find<Label>(w, "labelConfirmPasswordStatus").Text);
                 Dp.Set(w, "textBoxConfirmPassword", "pw");
-                Dp.Next(w, "wizpgSave");
-                Assert.StartsWith("The certificate was written to file", Dp.Find<Label>(w, "labelSaveResult").Text);
-                Assert.NotNull(Dp.Find<PictureBox>(w, "pictureBoxSaveResult").Image);
+                Forms.Next(w, "wizpgSave");
+                Assert.StartsWith("The certificate was written to file", Forms.Find<Label>(w, "labelSaveResult").Text);
+                Assert.NotNull(Forms.Find<PictureBox>(w, "pictureBoxSaveResult").Image);
             }
             Assert.Contains("CN = Wizard CA", Dp.OpenSsl($"x509 -noout -subject -in {cert}").Out);
         }
@@ -199,18 +174,18 @@ namespace Tests.DevicePersonalization
             string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
             using (var w = Dp.Open(extended: true))
             {
-                Dp.Task(w, "Create User Certificate");
+                Forms.Task(w, "Create User Certificate");
                 Dp.Set(w, "textBoxLoadCertFile", _ca.Cert);
                 Dp.Set(w, "textBoxLoadKeyFile", _ca.Key);
                 Dp.Set(w, "textBoxLoadPassword", CaFixture.Password);
-                Dp.Next(w, "wizpgLoad");
+                Forms.Next(w, "wizpgLoad");
                 Dp.Set(w, "textBoxCommonName", "Wizard User");
                 Dp.Set(w, "textBoxOrganization", "Org");
-                Dp.Next(w, "wizpgCert");
+                Forms.Next(w, "wizpgCert");
                 Dp.Set(w, "textBoxSaveCertFile", cert);
                 Dp.Set(w, "textBoxSaveKeyFile", key);
-                Dp.Next(w, "wizpgSave");
-                Assert.NotNull(Dp.Find<PictureBox>(w, "pictureBoxSaveResult").Image);
+                Forms.Next(w, "wizpgSave");
+                Assert.NotNull(Forms.Find<PictureBox>(w, "pictureBoxSaveResult").Image);
             }
             Assert.Contains(": OK", Dp.OpenSsl($"verify -CAfile {_ca.Cert} {cert}").Out);
         }
@@ -221,18 +196,18 @@ namespace Tests.DevicePersonalization
             string batch = Dp.Temp(".bat"), cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
             using (var w = Dp.Open(recordingTarget: batch))
             {
-                Dp.Task(w, "Create Certificate Authority");
+                Forms.Task(w, "Create Certificate Authority");
                 Dp.Set(w, "textBoxCommonName", "Recorded CA");
                 Dp.Set(w, "textBoxOrganization", "Org");
-                Dp.Next(w, "wizpgCert");
+                Forms.Next(w, "wizpgCert");
                 Dp.Set(w, "textBoxSaveCertFile", cert);
                 Dp.Set(w, "textBoxSaveKeyFile", key);
                 Dp.Set(w, "textBoxSavePassword", "pw");
                 Dp.Set(w, "textBoxConfirmPassword", "pw");
-                Dp.Next(w, "wizpgSave");
-                Dp.Find<CheckBox>(w, "checkBoxSilent").Checked = true;
-                Dp.Next(w, "wizpgBatch");
-                Assert.Contains(batch, Dp.Find<Label>(w, "labelBatchResult").Text);
+                Forms.Next(w, "wizpgSave");
+                Forms.Find<CheckBox>(w, "checkBoxSilent").Checked = true;
+                Forms.Next(w, "wizpgBatch");
+                Assert.Contains(batch, Forms.Find<Label>(w, "labelBatchResult").Text);
             }
             Assert.False(File.Exists(cert));
             Assert.Equal(0, Dp.Run(Dp.BatchArgs(batch)).Code);

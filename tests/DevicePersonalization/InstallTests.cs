@@ -74,8 +74,8 @@ namespace Tests.DevicePersonalization
             using (var w = Dp.Open())
             {
                 GoToUpload(w, "Install New User Certificate", "wizpgLoad", "wizpgCert");
-                var page = Dp.Find<WizardPage>(w, "wizpgUpload");
-                Assert.Equal("Secure Keyboard not found!", Dp.Find<Label>(w, "labelUploadResult").Text);
+                var page = Forms.Find<WizardPage>(w, "wizpgUpload");
+                Assert.Equal("Secure Keyboard not found!", Forms.Find<Label>(w, "labelUploadResult").Text);
                 Assert.True(page.AllowBack && page.AllowCancel && !page.AllowNext);
             }
         }
@@ -87,15 +87,15 @@ namespace Tests.DevicePersonalization
             using (var w = Dp.Open())
             {
                 GoToUpload(w, "Install New User Certificate", "wizpgLoad", "wizpgCert");
-                Assert.Contains("is now personalized", Dp.Find<Label>(w, "labelUploadResult").Text);
-                Assert.NotNull(Dp.Find<PictureBox>(w, "pictureBoxUploadResult").Image);
+                Assert.Contains("is now personalized", Forms.Find<Label>(w, "labelUploadResult").Text);
+                Assert.NotNull(Forms.Find<PictureBox>(w, "pictureBoxUploadResult").Image);
                 Assert.Contains(": OK", Dp.OpenSsl($"verify -CAfile {_ca.Cert} {Path.Combine(device.State, "user.pem")}").Out);
 
-                Dp.Find<CheckBox>(w, "checkBoxRepeat").Checked = true;
-                Dp.Next(w, "wizpgUpload");
+                Forms.Find<CheckBox>(w, "checkBoxRepeat").Checked = true;
+                Forms.Next(w, "wizpgUpload");
                 Assert.True(w.Visible);
-                Assert.True(Dp.Find<WizardPage>(w, "wizpgInstall").Visible);
-                Assert.Equal("Board SN", Dp.Find<TextBox>(w, "textBoxCommonName").Text);
+                Assert.True(Forms.Find<WizardPage>(w, "wizpgInstall").Visible);
+                Assert.Equal("Board SN", Forms.Find<TextBox>(w, "textBoxCommonName").Text);
             }
         }
 
@@ -113,10 +113,10 @@ namespace Tests.DevicePersonalization
                     Dp.Set(w, "textBoxLoadPassword", "up");
                 }, () =>
                 {
-                    Dp.Find<RadioButton>(w, "radioButtonOtherClientCA").Checked = true;
+                    Forms.Find<RadioButton>(w, "radioButtonOtherClientCA").Checked = true;
                     Dp.Set(w, "textBoxClientCertFile", _ca.Cert);
                 });
-                Assert.Contains("is now personalized", Dp.Find<Label>(w, "labelUploadResult").Text);
+                Assert.Contains("is now personalized", Forms.Find<Label>(w, "labelUploadResult").Text);
                 Assert.Equal(File.ReadAllText(cert).Trim(), device.Read("user.pem").Trim());
                 Assert.Equal(Fingerprint(_ca.Cert), device.Read("rootca.sha256").Trim());
             }
@@ -125,7 +125,7 @@ namespace Tests.DevicePersonalization
         /// <summary>Picks the task, fills the first page with the CA (or runs fill), passes the pages to the install page and uploads.</summary>
         private void GoToUpload(Form w, string task, string first, string second, Action fill = null, Action fillSecond = null)
         {
-            Dp.Task(w, task);
+            Forms.Task(w, task);
             if (fill == null)
             {
                 Dp.Set(w, "textBoxLoadCertFile", _ca.Cert);
@@ -134,14 +134,14 @@ namespace Tests.DevicePersonalization
                 fill = () => Dp.Set(w, "textBoxCommonName", "Board SN");
             }
             else fill();
-            Dp.Next(w, first);
+            Forms.Next(w, first);
             if (second == "wizpgCert") { fill(); Dp.Set(w, "textBoxOrganization", "Org"); }
             fillSecond?.Invoke();
-            Dp.Next(w, second);
-            Assert.False(Dp.Find<WizardPage>(w, "wizpgInstall").AllowNext);
-            Dp.Find<CheckBox>(w, "checkBoxReset").Checked = true;
-            Dp.Next(w, "wizpgInstall");
-            Dp.Pump(() => Dp.Find<Label>(w, "labelUploadResult").Text.Length > 0);
+            Forms.Next(w, second);
+            Assert.False(Forms.Find<WizardPage>(w, "wizpgInstall").AllowNext);
+            Forms.Find<CheckBox>(w, "checkBoxReset").Checked = true;
+            Forms.Next(w, "wizpgInstall");
+            Forms.Pump(() => Forms.Find<Label>(w, "labelUploadResult").Text.Length > 0);
         }
 
         [Fact]

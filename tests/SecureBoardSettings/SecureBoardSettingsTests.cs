@@ -10,6 +10,7 @@ using DalriLin;
 using Microsoft.Win32;
 using SecureBoardSettings;
 using Xunit;
+using static Tests.Forms;
 
 namespace Tests.SecureBoardSettings
 {
@@ -55,30 +56,6 @@ namespace Tests.SecureBoardSettings
             return wizard;
         }
 
-        private static void Pump(Func<bool> until = null)
-        {
-            for (int i = 0; i < 200 && !(until?.Invoke() ?? i >= 5); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
-        private static T Find<T>(Control form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
-
-        private static void Task(Control form, string caption)
-        {
-            form.Controls.Find("wizpgTask", true).Single().Controls.OfType<CommandLink>().Single(c => c.Text.Contains(caption)).PerformClick();
-            Pump();
-        }
-
-        /// <summary>Next, as the button does it: only when the page allows it.</summary>
-        private static void Next(Control form, string page)
-        {
-            Assert.True(Find<WizardPage>(form, page).AllowNext);
-            Find<WizardControl>(form, "wizardCtrl").NextPage();
-            Pump();
-        }
 
         [Fact]
         public void WizardOpensOnItsTasksAndShowsAbout()
