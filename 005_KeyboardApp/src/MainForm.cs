@@ -317,10 +317,11 @@ namespace KeyboardApp
         private void UpdateStatus()
         {
             // State events may be raised off the UI thread, and the controls and timers here must
-            // be used on it.
+            // be used on it. Posted, not sent: the read task raises them while the UI thread may
+            // be waiting for that task in Disconnect.
             if (InvokeRequired)
             {
-                Invoke(new MethodInvoker(() =>
+                BeginInvoke(new MethodInvoker(() =>
                 {
                     UpdateStatus();
                 }));
