@@ -105,20 +105,20 @@ namespace AeroWizard
                 return;
             }
             if (current != null) _history.Push(current);
-            Enter(page);
+            EnterPage(page);
         }
 
         /// <summary>Forgets the history and enters the first page again.</summary>
         public void RestartPages()
         {
             _history.Clear();
-            if (Pages.Count > 0) Enter(Pages[0]);
+            if (Pages.Count > 0) EnterPage(Pages[0]);
         }
 
         private void GoBack()
         {
             if (_history.Count == 0 || !_page.OnRollback()) return;
-            Enter(_history.Pop());
+            EnterPage(_history.Pop());
         }
 
         private WizardPage Following(WizardPage page)
@@ -127,7 +127,7 @@ namespace AeroWizard
             return i > 0 && i < Pages.Count ? Pages[i] : null;
         }
 
-        private void Enter(WizardPage page)
+        private void EnterPage(WizardPage page)
         {
             if (_page != null && _page != page) _page.Visible = false;
             _page = page;
