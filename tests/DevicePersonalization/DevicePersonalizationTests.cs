@@ -17,7 +17,7 @@ namespace Tests.DevicePersonalization
     public class CaFixture
     {
         public const string Password = "ca secret";
-        public readonly string Cert = Dp.Temp(".crt"), Key = Dp.Temp(".key");
+        public readonly string Cert = Forms.Temp(".crt"), Key = Forms.Temp(".key");
 
         public CaFixture()
         {
@@ -33,8 +33,6 @@ namespace Tests.DevicePersonalization
     /// <summary>Helpers: 002's Program and Wizard as a user drives them.</summary>
     internal static class Dp
     {
-        /// <summary>A scratch file named relative to the working folder: the command line takes a leading '/' for an option.</summary>
-        public static string Temp(string ext) => Uri.UnescapeDataString(new Uri(Environment.CurrentDirectory + "/").MakeRelativeUri(new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext))).ToString());
 
         /// <summary>Program.Main in a fresh process state, with its stdout and stderr.</summary>
         public static (int Code, string Out, string Err) Run(params string[] args)
@@ -98,7 +96,7 @@ namespace Tests.DevicePersonalization
         [Fact]
         public void SilentCreateCAWritesCertificateAndEncryptedKeyAndStoresThePaths()
         {
-            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string cert = Forms.Temp(".crt"), key = Forms.Temp(".key");
             var r = Dp.Run("/Task", "CreateCA", "/silent", "/Country", "FR", "/CommonName", "Silent CA", "/Organization", "Org",
                 "/OrganizationUnit", "Unit", "/ValidDays", "30", "/SaveCertificate", cert, "/SavePrivateKey", key, "/SavePassword", "pw");
             Assert.Equal(0, r.Code);
@@ -114,7 +112,7 @@ namespace Tests.DevicePersonalization
         [Fact]
         public void SilentCreateUserCertificateIsSignedByTheCAAndAWrongPasswordFails()
         {
-            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string cert = Forms.Temp(".crt"), key = Forms.Temp(".key");
             string[] args = { "/Task", "CreateCertificate", "/silent", "/LoadCertificate", _ca.Cert, "/LoadPrivateKey", _ca.Key, "/LoadPassword", CaFixture.Password,
                 "/Country", "DE", "/CommonName", "User", "/Organization", "Org", "/SaveCertificate", cert, "/SavePrivateKey", key };
             Assert.Equal(0, Dp.Run(args).Code);
@@ -141,7 +139,7 @@ namespace Tests.DevicePersonalization
         [Fact]
         public void WizardCreatesACAPageByPageAndMarksBadEntries()
         {
-            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string cert = Forms.Temp(".crt"), key = Forms.Temp(".key");
             using (var w = Dp.Open())
             {
                 Assert.Equal(new[] { true, true, false, false }, new[] { "clCreateCA", "clInstallNewCert", "clCreateCert", "clInstallExistingCert" }.Select(n => Forms.Find<Control>(w, n).Visible));
@@ -171,7 +169,7 @@ namespace Tests.DevicePersonalization
         [Fact]
         public void ExtendedWizardCreatesAUserCertificate()
         {
-            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string cert = Forms.Temp(".crt"), key = Forms.Temp(".key");
             using (var w = Dp.Open(extended: true))
             {
                 Forms.Task(w, "Create User Certificate");
@@ -193,7 +191,7 @@ namespace Tests.DevicePersonalization
         [Fact]
         public void RecordedBatchRunsTheSameTask()
         {
-            string batch = Dp.Temp(".bat"), cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string batch = Forms.Temp(".bat"), cert = Forms.Temp(".crt"), key = Forms.Temp(".key");
             using (var w = Dp.Open(recordingTarget: batch))
             {
                 Forms.Task(w, "Create Certificate Authority");
@@ -219,18 +217,7 @@ namespace Tests.DevicePersonalization
         {
             using (var w = Dp.Open())
             {
-                string notices = null;
-                var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                timer.Tick += (s, e) =>
-                {
-                    var about = Application.OpenForms.OfType<AboutBox>().FirstOrDefault();
-                    notices = about?.Controls.OfType<TextBox>().Single().Text;
-                    about?.Close();
-                };
-                timer.Start();
-                var message = Message.Create(w.Handle, 0x0112 /* WM_SYSCOMMAND */, (IntPtr)1, IntPtr.Zero);
-                typeof(Form).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { message });
-                timer.Dispose();
+                var notices = Forms.AboutNotices(w);
                 Assert.Contains("AeroWizard", notices);
                 Assert.Contains("OpenSSL", notices);
             }
@@ -254,7 +241,7 @@ namespace Tests.DevicePersonalization
                 OrganizationUnit = "Unit A", ValidDays = 42, LoadCertFile = "no such.crt", LoadKeyFile = "no.key", LoadPassword = "p w",
                 SaveCertFile = "s.crt", SaveKeyFile = "s.key", SavePassword = "sp", ClientRootCA = string.Empty
             };
-            var batch = Dp.Temp(".bat");
+            var batch = Forms.Temp(".bat");
             Assert.True(p.CreateTaskBatch(batch, "app.exe", true, false));
             Assert.Equal(1, Dp.Run(Dp.BatchArgs(batch)).Code); // runs silently and fails on the missing file
             Func<Personalization, object[]> fields = x => new object[] { x.PersonalizationTask, x.Country, x.CommonName, x.Organization, x.OrganizationUnit,
@@ -268,8 +255,8 @@ namespace Tests.DevicePersonalization
             var states = new System.Collections.Generic.List<TaskAction.ActionState>();
             var p = new Personalization();
             p.StateChanged += (s, e) => states.Add(e.State);
-            Assert.True(p.CreateTaskBatch(Dp.Temp(".bat"), "app.exe", false, false));
-            Assert.False(p.CreateTaskBatch(Path.Combine(Dp.Temp(""), "x.bat"), "app.exe", false, false));
+            Assert.True(p.CreateTaskBatch(Forms.Temp(".bat"), "app.exe", false, false));
+            Assert.False(p.CreateTaskBatch(Path.Combine(Forms.Temp(""), "x.bat"), "app.exe", false, false));
             Assert.Equal(new[] { TaskAction.ActionState.Working, TaskAction.ActionState.Succeeded, TaskAction.ActionState.Working,
                 TaskAction.ActionState.Failed }, states.ToArray());
         }

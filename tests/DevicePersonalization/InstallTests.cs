@@ -29,7 +29,7 @@ namespace Tests.DevicePersonalization
 
         private (string Cert, string Key) UserCertificate()
         {
-            string cert = Dp.Temp(".crt"), key = Dp.Temp(".key");
+            string cert = Forms.Temp(".crt"), key = Forms.Temp(".key");
             Assert.Equal(0, Dp.Run("/Task", "CreateCertificate", "/silent", "/LoadCertificate", _ca.Cert, "/LoadPrivateKey", _ca.Key, "/LoadPassword", CaFixture.Password,
                 "/CommonName", "Existing", "/Organization", "Org", "/SaveCertificate", cert, "/SavePrivateKey", key, "/SavePassword", "up").Code);
             return (cert, key);

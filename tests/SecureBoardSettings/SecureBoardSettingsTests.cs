@@ -23,9 +23,6 @@ namespace Tests.SecureBoardSettings
         private const string Key = @"SOFTWARE\Callarix\SecureBoard";
         private const string Pem = "-----BEGIN CERTIFICATE-----\nMIIB\n-----END CERTIFICATE-----\n";
 
-        /// <summary>A scratch file named relative to the working folder: the command line takes a leading '/' for an option.</summary>
-        private static string Temp(string ext) => Uri.UnescapeDataString(new Uri(Environment.CurrentDirectory + "/").MakeRelativeUri(new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext))).ToString());
-
         private static void SetRegistry(bool values)
         {
             Registry.LocalMachine.DeleteSubKeyTree(Key, false);
@@ -65,18 +62,7 @@ namespace Tests.SecureBoardSettings
                 var links = Find<WizardPage>(wizard, "wizpgTask").Controls.OfType<CommandLink>().Select(c => c.Text);
                 Assert.Equal(new[] { "&Export SECURE BOARD settings", "&Import SECURE BOARD settings" }, links);
 
-                string notices = null;
-                var timer = new System.Windows.Forms.Timer { Interval = 200 };
-                timer.Tick += (s, e) =>
-                {
-                    var about = Application.OpenForms.OfType<AboutBox>().FirstOrDefault();
-                    notices = about?.Controls.OfType<TextBox>().Single().Text;
-                    about?.Close();
-                };
-                timer.Start();
-                var message = Message.Create(wizard.Handle, 0x0112 /* WM_SYSCOMMAND */, (IntPtr)1, IntPtr.Zero);
-                typeof(Form).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { message });
-                timer.Dispose();
+                var notices = AboutNotices(wizard);
                 Assert.Contains("AeroWizard", notices);
                 Assert.Contains(LocalizationLib.Localization.Copyright.Trim(), notices);
             }
