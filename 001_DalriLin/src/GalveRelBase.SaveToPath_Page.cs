@@ -175,7 +175,7 @@ namespace DalriLin
 
             // Disable form closing until the task is completed.
             NoClose = true;
-            // Attached before RunTask so that every state it reports, including Succeeded, reaches the
+            // Attached before RunTask so that every state it reports, including Finished, reaches the
             // page.
             _settings.StateChanged += (sender, e) => SetSavePageState(e.State, e.Message);
 

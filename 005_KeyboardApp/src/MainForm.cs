@@ -317,8 +317,7 @@ namespace KeyboardApp
         private void UpdateStatus()
         {
             // State events may be raised off the UI thread, and the controls and timers here must
-            // be used on it. Posted, not sent: the read task raises them while the UI thread may
-            // be waiting for that task in Disconnect.
+            // be used on it.
             if (InvokeRequired)
             {
                 BeginInvoke(new MethodInvoker(() =>

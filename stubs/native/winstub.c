@@ -398,32 +398,13 @@ static const struct key *key_by_vk(unsigned vk, int extended)
     return any;
 }
 
-static const struct key *key_by_scan(unsigned scan)
-{
-    for (size_t i = 0; i < KEY_COUNT; i++)
-        if (keys[i].scan == scan) return &keys[i];
-    return NULL;
-}
-
 void *GetKeyboardLayout(uint32_t thread) { return (void *)0x04090409; /* en-US */ }
 
+/* Only MAPVK_VK_TO_VSC (type 0) is asked for. */
 uint32_t MapVirtualKeyEx(uint32_t code, uint32_t type, void *layout)
 {
-    const struct key *k;
-    switch (type) {
-    case 0: /* MAPVK_VK_TO_VSC */
-    case 4: /* MAPVK_VK_TO_VSC_EX */
-        k = key_by_vk(code, 0);
-        return !k ? 0 : type ? k->scan : k->scan & 0xFF;
-    case 1: /* MAPVK_VSC_TO_VK */
-    case 3: /* MAPVK_VSC_TO_VK_EX */
-        k = key_by_scan(code);
-        return k ? k->vk : 0;
-    case 2: /* MAPVK_VK_TO_CHAR: letters, digits */
-        k = key_by_vk(code, 0);
-        return k && !k->name[1] ? (uint32_t)(k->name[0] & ~(k->name[0] >= 'a' ? 0x20 : 0)) : 0;
-    }
-    return 0;
+    const struct key *k = type == 0 ? key_by_vk(code, 0) : NULL;
+    return k ? k->scan & 0xFF : 0;
 }
 
 /* XTest on the display of $DISPLAY; libX11 and libXtst are loaded on the first SendInput. */
@@ -432,7 +413,6 @@ static struct {
     void *display;
     KeySym (*string_to_keysym)(const char *);
     unsigned char (*keysym_to_keycode)(void *, KeySym);
-    KeySym (*keycode_to_keysym)(void *, unsigned char, int, int);
     int (*fake_key)(void *, unsigned, int, unsigned long);
     int (*sync)(void *, int);
 } x;
@@ -445,10 +425,9 @@ static BOOL x_init(void)
     void *(*open_display)(const char *) = (void *(*)(const char *))dlsym(x11, "XOpenDisplay");
     x.string_to_keysym = (KeySym(*)(const char *))dlsym(x11, "XStringToKeysym");
     x.keysym_to_keycode = (unsigned char (*)(void *, KeySym))dlsym(x11, "XKeysymToKeycode");
-    x.keycode_to_keysym = (KeySym(*)(void *, unsigned char, int, int))dlsym(x11, "XkbKeycodeToKeysym");
     x.sync = (int (*)(void *, int))dlsym(x11, "XSync");
     x.fake_key = (int (*)(void *, unsigned, int, unsigned long))dlsym(xtst, "XTestFakeKeyEvent");
-    if (open_display && x.string_to_keysym && x.keysym_to_keycode && x.keycode_to_keysym && x.sync && x.fake_key)
+    if (open_display && x.string_to_keysym && x.keysym_to_keycode && x.sync && x.fake_key)
         x.display = open_display(NULL);
     return x.display != NULL;
 }
@@ -466,26 +445,17 @@ uint32_t SendInput(uint32_t count, const uint8_t *inputs, int32_t size)
     }
     for (uint32_t i = 0; i < count; i++) {
         const uint8_t *input = inputs + (size_t)i * size;
-        uint16_t vk, scan;
+        uint16_t vk;
         uint32_t type, flags;
         memcpy(&type, input, 4);
         memcpy(&vk, input + 4, 2);
-        memcpy(&scan, input + 6, 2);
         memcpy(&flags, input + 8, 4);
         if (type != 1) continue; /* INPUT_KEYBOARD */
-        int up = flags & 2, unicode = flags & 4; /* KEYEVENTF_KEYUP, KEYEVENTF_UNICODE */
-        const struct key *k = unicode ? NULL
-            : flags & 8 ? key_by_scan(scan | (flags & 1 ? 0xE000 : 0)) /* KEYEVENTF_SCANCODE, EXTENDEDKEY */
-            : key_by_vk(vk, flags & 1);
-        KeySym sym = unicode ? (scan < 0x100 ? scan : 0x1000000 | scan) : k ? x.string_to_keysym(k->name) : 0;
-        unsigned char code = sym ? x.keysym_to_keycode(x.display, sym) : 0;
+        /* Virtual-key codes with KEYEVENTF_EXTENDEDKEY (1) and KEYEVENTF_KEYUP (2). */
+        const struct key *k = key_by_vk(vk, flags & 1);
+        unsigned char code = k ? x.keysym_to_keycode(x.display, x.string_to_keysym(k->name)) : 0;
         if (!code) continue;
-        /* A character on the shifted level of its key is typed with Shift. */
-        unsigned char shift = unicode && !up && x.keycode_to_keysym(x.display, code, 0, 0) != sym
-            ? x.keysym_to_keycode(x.display, x.string_to_keysym("Shift_L")) : 0;
-        if (shift) x.fake_key(x.display, shift, 1, 0);
-        x.fake_key(x.display, code, !up, 0);
-        if (shift) x.fake_key(x.display, shift, 0, 0);
+        x.fake_key(x.display, code, !(flags & 2), 0);
         sent++;
     }
     x.sync(x.display, 0);
