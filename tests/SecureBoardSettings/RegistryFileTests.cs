@@ -49,6 +49,31 @@ namespace Tests.SecureBoardSettings
         }
 
         [Fact]
+        public void SettingsReadFromTheRegistryAreExported()
+        {
+            string path = TempFile("REGEDIT4\r\n[K]\r\n\"S\"=hex(1):61,00,00,00\r\n");
+            RegistrySetting s = RegistryFile.Load(path).GetSettings("K").GetSetting("S"), q = new RegistrySetting("Q");
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\RegistryFileTests"))
+            {
+                key.SetValue("S", "b");
+                key.SetValue("Q", 7L, RegistryValueKind.QWord);
+                s.Read(key);
+                q.Read(key);
+            }
+            using (var export = new RegistryExport(path, false))
+            {
+                export.Init();
+                export.SetKey("K");
+                s.Write(export);
+                q.Write(export);
+                export.Close();
+            }
+            var settings = RegistryFile.Load(path).GetSettings("K");
+            Assert.Equal("b", settings.GetSetting("S").GetValue());
+            Assert.True(settings.HasSetting("Q") && settings.GetSetting("Q").GetValue(out long v) && v == 7);
+        }
+
+        [Fact]
         public void HandWrittenFilesAndErrors()
         {
             string path = TempFile("REGEDIT4\r\n; comment\r\n\r\n[HKEY_CURRENT_USER\\X]\r\n\"B\"=hex:01,02,\\\r\n    03\r\n\"U\"=dword:0000002a\r\n", Encoding.Default);

@@ -430,12 +430,16 @@ namespace SecureBoardSettings
         /// <summary>
         /// Environment names are kept unexpanded so an ExpandString is written back with its %VAR%
         /// references intact. The kind is only queried when a value exists, because querying a
-        /// missing name would throw. A missing key (null) reads as no value.
+        /// missing name would throw. A missing key (null) reads as no value. A held byte form is
+        /// dropped, and the kinds that only export as binary are set to do so.
         /// </summary>
         public void Read(RegistryKey key)
         {
+            _valueBinary = null;
             Value = key?.GetValue(Name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
             Type = HasValue ? key.GetValueKind(Name) : RegistryValueKind.None;
+            if (Type == RegistryValueKind.MultiString || Type == RegistryValueKind.QWord || Type == RegistryValueKind.Binary)
+                _binaryExport = true;
         }
 
         public void Write(RegistryKey key)
