@@ -44,7 +44,7 @@ namespace Tests.SecureBoardSettings
             Assert.True(settings.GetSetting("D").GetValue(out int d) && d == -2);
             Assert.Equal(RegistryValueKind.String, settings.GetSetting("CA").Type);
             Assert.Equal(pem, settings.GetSetting("CA").GetValue());
-            Assert.True(settings.GetSetting("M").GetValue(out System.Collections.Generic.IEnumerable<string> m) && m.Take(2).SequenceEqual(new[] { "a", "b" }));
+            Assert.True(settings.GetSetting("M").GetValue(out System.Collections.Generic.IEnumerable<string> m) && m.SequenceEqual(new[] { "a", "b" }));
             Assert.True(settings.GetSetting("Q").GetValue(out long q) && q == 7);
         }
 

@@ -568,10 +568,9 @@ namespace SecureBoardSettings
                     {
                         var strings = new List<string>();
                         // Splits at every two-zero-byte terminator. The closing empty terminator
-                        // of a list produces a trailing empty string, so {"a","b"} decodes as
-                        // {"a","b",""}.
+                        // of a list ends it, so {"a","b"} decodes as {"a","b"}.
                         int start = 0, end = FindStringEnd(data, start);
-                        while (start < data.Length)
+                        while (end > start || start < data.Length - 2)
                         {
                             strings.Add(Encoding.Unicode.GetString(data, start, end - start));
                             start = end + 2;
