@@ -88,6 +88,17 @@ namespace Tests.SecureBoardSettings
             Assert.Throws<InvalidDataException>(() => RegistryFile.Load(TempFile("REGEDIT4\r\n[K]\r\n\"B\"=hex:zz\r\n")));
         }
 
+        [Fact]
+        public void LoadedDWordAboveIntMaxIsWrittenToTheRegistry()
+        {
+            var setting = RegistryFile.Load(TempFile("REGEDIT4\r\n[K]\r\n\"U\"=dword:ffffffff\r\n")).GetSettings("K").GetSetting("U");
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\RegistryFileTests"))
+            {
+                setting.Write(key);
+                Assert.Equal(-1, key.GetValue("U"));
+            }
+        }
+
         [Theory]
         [InlineData(0, "")]
         [InlineData(1, "1 Certificate Authority")]

@@ -446,7 +446,9 @@ namespace SecureBoardSettings
         {
             if (!HasValue) return;
 
-            key.SetValue(Name, Value, Type);
+            // An unsigned DWord or QWord goes in as the signed value of the same bits, as the
+            // registry takes no other.
+            key.SetValue(Name, GetValue(out int dword) ? dword : GetValue(out long qword) ? qword : Value, Type);
         }
 
         /// <summary>
