@@ -485,7 +485,7 @@ namespace SecureBoardSettings
             if (this.IsRestarting)
             {
                 // Direct access to task settings page.
-                this.AutoForwardPage(this.wizpgBatch);
+                this.AutoForwardPage(this.wizpgSettings);
             }
         }
 
