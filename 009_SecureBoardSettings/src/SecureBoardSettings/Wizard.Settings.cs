@@ -101,7 +101,7 @@ namespace SecureBoardSettings
 
         protected override void OnAppAbout()
         {
-            AboutBox aboutBox = new AboutBox(
+            using AboutBox aboutBox = new AboutBox(
                 copyright: Program.Copyright, culture: this.Culture);
 
             aboutBox.ShowDialog();
