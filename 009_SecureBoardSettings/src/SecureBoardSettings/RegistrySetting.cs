@@ -611,12 +611,12 @@ namespace SecureBoardSettings
         }
 
         /// <summary>
-        /// Steps in whole UTF-16 units from start; an odd-length array can read one byte past the
-        /// end on its last step. With no terminator the whole array is treated as the string.
+        /// Steps in whole UTF-16 units from start; an odd last byte is no unit. With no terminator
+        /// the whole array is treated as the string.
         /// </summary>
         private static int FindStringEnd(byte[] bytes, int start = 0)
         {
-            for (int i = start; i < bytes.Length; i += 2)
+            for (int i = start; i + 1 < bytes.Length; i += 2)
             {
                 if (bytes[i] == 0 && bytes[i + 1] == 0)
                     return i;
