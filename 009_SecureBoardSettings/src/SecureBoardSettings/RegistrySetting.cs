@@ -53,9 +53,7 @@ namespace SecureBoardSettings
 
             /// <summary>
             /// Appends a chunk and, when final is true, parses the whole accumulated text. Returns
-            /// false once finalized; on a parse failure it still returns true (the value of final)
-            /// and leaves the setting unfinalized, so the caller cannot tell failure from success
-            /// by the return value alone.
+            /// false once finalized, and on a parse failure, which leaves the setting unfinalized.
             /// </summary>
             public bool AddDataChunk(string data, bool final = false)
             {
@@ -71,7 +69,7 @@ namespace SecureBoardSettings
                     }
                     catch (Exception)
                     {
-                        return final;
+                        return false;
                     }
                 }
                 return true;
