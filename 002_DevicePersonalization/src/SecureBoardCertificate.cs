@@ -128,6 +128,9 @@ namespace DevicePersonalization
                 var serialNumberBytes = new byte[20];
                 using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                     rng.GetBytes(serialNumberBytes);
+                // BigInteger reads the bytes little-endian as two's complement: clearing the top
+                // bit keeps the serial positive and within the 20 octets a certificate allows.
+                serialNumberBytes[serialNumberBytes.Length - 1] &= 0x7F;
 
                 Certificate = X509.GenerateCACertificate(PrivateKey, new System.Numerics.BigInteger(serialNumberBytes),
                     commonName, validDays,
@@ -156,6 +159,9 @@ namespace DevicePersonalization
                 var serialNumberBytes = new byte[20];
                 using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                     rng.GetBytes(serialNumberBytes);
+                // BigInteger reads the bytes little-endian as two's complement: clearing the top
+                // bit keeps the serial positive and within the 20 octets a certificate allows.
+                serialNumberBytes[serialNumberBytes.Length - 1] &= 0x7F;
 
                 // The ca instance must hold both a certificate and a private key; they issue and
                 // sign the new certificate.

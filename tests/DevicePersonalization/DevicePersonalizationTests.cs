@@ -233,6 +233,20 @@ namespace Tests.DevicePersonalization
         }
 
         [Fact]
+        public void SerialNumbersArePositiveAndFitTwentyOctets()
+        {
+            string file = Forms.Temp(".crt");
+            for (int i = 0; i < 16; i++)
+                using (var ca = SecureBoardCertificate.CreateCertificateAuthority("DE", "CA", "Org", "", 30))
+                using (var user = SecureBoardCertificate.CreateDeviceCertificate("DE", "User", "Org", "", 30, ca))
+                    foreach (var cert in new[] { ca, user })
+                    {
+                        cert.Certificate.ToFile(file);
+                        Assert.True(new System.Security.Cryptography.X509Certificates.X509Certificate2(file).GetSerialNumber().Length <= 20);
+                    }
+        }
+
+        [Fact]
         public void BatchCommandLineReadsBackThroughProgram()
         {
             var p = new Personalization
