@@ -155,9 +155,6 @@ namespace DalriLin
                 case TaskAction.ActionState.Working:
                     // Show current progress.
                     UpdateProgress(progress, message);
-                    // The result icon is requested only when RunTaskMessage is set. Otherwise the
-                    // None icon is asked for, to sit beside an empty label.
-                    SetExecutionResult(StateImage.GetImage(RunTaskMessage == null ? MessageBoxIcon.None : RunTaskIcon, StateImage.Size.Medium), RunTaskMessage);
                     break;
 
                 // Cancelled task.
@@ -188,8 +185,9 @@ namespace DalriLin
                     wizpgExecute.ShowCancel = false;
                     // Stop the progress bar and hide its status.
                     FinishProgress(true);
-                    // Show information about this.
-                    SetExecutionResult(StateImage.GetImage(state, StateImage.Size.Medium), message);
+                    // Show information about this: RunTaskIcon and RunTaskMessage when the message
+                    // is set, otherwise the state's icon and the task's message.
+                    SetExecutionResult(RunTaskMessage == null ? StateImage.GetImage(state, StateImage.Size.Medium) : StateImage.GetImage(RunTaskIcon, StateImage.Size.Medium), RunTaskMessage ?? message);
                     break;
 
                 // Unsuccessful task.

@@ -161,5 +161,36 @@ namespace Tests.SecureBoardSettings
             Assert.Equal(0, Program.Main(line.Skip(1).ToArray()));
             Assert.Equal("Warning", SecureBoardRegFile.Load(path).LogLevel);
         }
+
+        /// <summary>A wizard that sets a completion message for its run, as a derived wizard may.</summary>
+        private class CompletionWizard : Wizard
+        {
+            public CompletionWizard() : base(new Settings()) { }
+
+            protected override void InitRunTaskPage()
+            {
+                base.InitRunTaskPage();
+                RunTaskMessage = "Done";
+            }
+        }
+
+        [Fact]
+        public void WizardShowsTheCompletionMessageAtTheEnd()
+        {
+            SetRegistry(true);
+            string path = Temp(".reg");
+            Assert.Equal(0, Program.Main(new[] { "/Task", "Export", "/Save", path, "/silent" }));
+            using (var wizard = new CompletionWizard())
+            {
+                wizard.Show();
+                Pump();
+                Task(wizard, "Import");
+                Find<TextBox>(wizard, "textBoxLoadPath").Text = path;
+                Next(wizard, "wizpgLoad");
+                Next(wizard, "wizpgSettings");
+                Pump(() => Find<WizardPage>(wizard, "wizpgExecute").AllowNext);
+                Assert.Equal("Done", Find<Label>(wizard, "labelTaskResult").Text);
+            }
+        }
     }
 }
