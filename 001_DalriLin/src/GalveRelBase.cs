@@ -360,12 +360,15 @@ namespace DalriLin
             try
             {
                 // Launch elevated process.
-                var _child = Process.Start(_process);
-                // Wait until ready.
-                while (_child.MainWindowHandle == IntPtr.Zero) Thread.Sleep(100);
-                // Polls every 100 ms until the new process shows its main window, so the caller
-                // closes this instance only after the new one is visible.
-                return true;
+                using (var _child = Process.Start(_process))
+                {
+                    // Wait until ready.
+                    while (_child.MainWindowHandle == IntPtr.Zero && !_child.HasExited) Thread.Sleep(100);
+                    // Polls every 100 ms until the new process shows its main window, so the caller
+                    // closes this instance only after the new one is visible. A process that ends
+                    // first gives false.
+                    return !_child.HasExited;
+                }
             }
             catch (Exception)
             {
