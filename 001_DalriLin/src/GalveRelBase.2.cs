@@ -71,7 +71,7 @@ namespace DalriLin
         case "fr": return "&Précédent";
         case "es": return "&Atrás";
         case "it": return "&Indietro";
-        case "ko": return "다음(&B)";
+        case "ko": return "뒤로(&B)";
         case "zh": return "上一步(&B)";
       }
 
