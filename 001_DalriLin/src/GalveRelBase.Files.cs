@@ -33,9 +33,7 @@ namespace DalriLin
         protected bool BrowseFile(TextBox textBox, bool load, string filter, string defaultExt = null)
         {
             // Set up a load/save file dialog.
-            FileDialog _dialog;
-            if (load) _dialog = new OpenFileDialog();
-            else _dialog = new SaveFileDialog();
+            using FileDialog _dialog = load ? new OpenFileDialog() : new SaveFileDialog();
             _dialog.Filter = filter;
             _dialog.DefaultExt = defaultExt ?? string.Empty;
             // Use the existing file in the textbox.
@@ -57,7 +55,7 @@ namespace DalriLin
         protected bool BrowseFolder(TextBox textBox, string msg = null)
         {
             // Set up a folder browse dialog.
-            var _dialog = new FolderBrowserDialog() { Description = msg };
+            using var _dialog = new FolderBrowserDialog() { Description = msg };
             // Same fallback as BrowseFile: a bad path leaves the dialog's default selection.
             try { _dialog.SelectedPath = textBox.Text; }
             catch (Exception) { try { _dialog.SelectedPath = null; } catch (Exception) { } }

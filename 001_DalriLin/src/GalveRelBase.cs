@@ -385,8 +385,8 @@ namespace DalriLin
         /// <summary>Shows the About box.</summary>
         protected virtual void OnAppAbout()
         {
-            var _about = new AboutBox(Assembly.GetEntryAssembly(), string.Empty, Culture);
-            _about.ShowDialog();
+            using (var _about = new AboutBox(Assembly.GetEntryAssembly(), string.Empty, Culture))
+                _about.ShowDialog();
         }
 
         /// <summary>Called when the wizard is restarting after clicking Back from the Finish page.</summary>
