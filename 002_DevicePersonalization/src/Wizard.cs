@@ -136,15 +136,7 @@ namespace DevicePersonalization
         }
         private bool BrowseFile(TextBox textBox, bool load, string filter, string defaultExt, bool certAuthority = false)
         {
-            FileDialog dialog;
-            if (load)
-            {
-                dialog = new OpenFileDialog();
-            }
-            else
-            {
-                dialog = new SaveFileDialog();
-            }
+            using FileDialog dialog = load ? new OpenFileDialog() : new SaveFileDialog();
             dialog.Filter = filter;
             dialog.DefaultExt = defaultExt;
             try
