@@ -46,8 +46,9 @@ namespace CommonLib
                 : string.Empty;
         }
         /// <summary>
-        /// Only values containing whitespace are wrapped in double quotes. Embedded quotes are not
-        /// escaped, so a value holding both a space and a quote produces an ambiguous argument.
+        /// Only values containing whitespace or a double quote are wrapped in double quotes. Inside
+        /// them a quote becomes \" and the backslashes before it or before the closing quote are
+        /// doubled, so a trailing backslash does not escape the closing quote.
         /// </summary>
         public static string QuoteArgument(string value)
         {
@@ -57,9 +58,10 @@ namespace CommonLib
 
             foreach (char ch in value)
             {
-                if (char.IsWhiteSpace(ch))
+                if (char.IsWhiteSpace(ch) || ch == '"')
                 {
-                    return $"\"{value}\"";
+                    return "\"" + System.Text.RegularExpressions.Regex.Replace(
+                        System.Text.RegularExpressions.Regex.Replace(value, @"(\\*)""", @"$1$1\"""), @"(\\+)\z", "$1$1") + "\"";
                 }
             }
 

@@ -340,13 +340,15 @@ namespace CommonLib
       if ( value == null )
         return string.Empty;
 
-      // The first whitespace character decides, e.g. "C:\My Files" is quoted while "C:\Data" is
-      // returned unchanged.
+      // The first whitespace character or quotation mark decides, e.g. "C:\My Files" is quoted
+      // while "C:\Data" is returned unchanged. Within the quotes a quotation mark becomes \" and the
+      // backslashes before it or before the closing quote are doubled, e.g. "C:\My Files\\".
       foreach ( var chr in value )
       {
-        // only enclose an argument in quotation marks, when it consists of several words
-        if ( char.IsWhiteSpace( chr ) )
-          return $"\"{value}\"";
+        // only enclose an argument in quotation marks, when it consists of several words or holds one
+        if ( char.IsWhiteSpace( chr ) || chr == '"' )
+          return "\"" + System.Text.RegularExpressions.Regex.Replace(
+            System.Text.RegularExpressions.Regex.Replace( value, @"(\\*)""", @"$1$1\""" ), @"(\\+)\z", "$1$1" ) + "\"";
       }
 
       // return a potentially empty argument

@@ -41,6 +41,13 @@ namespace Tests.Libraries
         }
 
         [Fact]
+        public void QuotedValuesKeepTheirQuotesAndTrailingBackslashes()
+        {
+            Assert.Equal(" /Save \"C:\\My Files\\\\\"", CmdLine.CreateArgument("Save", "C:\\My Files\\"));
+            Assert.Equal("\"my \\\"pw\\\\\"", CmdLine<Job>.QuoteArgument("my \"pw\\"));
+        }
+
+        [Fact]
         public void EachMalformedArgumentRaisesItsException()
         {
             var cmd = new CmdLine(new[] { "value", "/option", "abc", "--" });
