@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Runtime.Serialization;
 
@@ -74,7 +75,7 @@ namespace CommonLib
             return (((object)other != null) && (this.Certificate == other.Certificate)
                 && (this.Error == other.Error)
                 && (this.SecureBoardState == other.SecureBoardState) 
-                && EqualityComparer<List<string>>.Default.Equals(this.Warnings, other.Warnings));
+                && (this.Warnings == other.Warnings || (this.Warnings != null && other.Warnings != null && this.Warnings.SequenceEqual(other.Warnings))));
         }
 
         public override int GetHashCode()
@@ -83,7 +84,7 @@ namespace CommonLib
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Certificate);
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Error);
             hashCode = hashCode * -1521134295 + SecureBoardState.GetHashCode();
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(Warnings);
+            hashCode = hashCode * -1521134295 + (Warnings?.Count ?? -1);
             return hashCode;
         }
 

@@ -175,19 +175,25 @@ namespace CommonLib
         {
             lock (this)
             {
-                // Drops disconnected clients before writing, so a closed reader does not fail the
-                // broadcast.
-                pipes.RemoveAll(pipe => !pipe.IsConnected);
-                // Reference comparison: repeated sends of the same instance go out only once.
-                // Equal but distinct instances are sent again.
+                // Drops and disposes disconnected clients before writing, so a closed reader does
+                // not fail the broadcast.
+                pipes.RemoveAll(pipe => { if (pipe.IsConnected) return false; pipe.Dispose(); return true; });
+                // Value comparison: a message equal to the last one sent is not sent again.
                 if (msg != lastMessage)
                 {
                     var buffer = msg.ToJson();
                     foreach (var pipe in pipes)
                     {
                         // Runs under the lock, so a slow reader blocks other senders and listener
-                        // registrations.
-                        pipe.Write(buffer, 0, buffer.Length);
+                        // registrations. A client that has closed its end since the last send fails
+                        // here without keeping the others from the update; it is dropped next time.
+                        try
+                        {
+                            pipe.Write(buffer, 0, buffer.Length);
+                        }
+                        catch (IOException)
+                        {
+                        }
                     }
                 }
                 lastMessage = msg;
@@ -227,17 +233,13 @@ namespace CommonLib
                     try
                     {
                         byte[] buffer;
-                        // The latest message is read under the same lock as SendStatusMessage. A
-                        // newcomer therefore does not miss an update sent between this snapshot
-                        // and joining the list.
+                        // The latest message is read, written and the pipe joins the list under the
+                        // same lock as SendStatusMessage. A newcomer therefore does not miss an
+                        // update sent between this snapshot and joining the list.
                         lock (this)
                         {
                             buffer = lastMessage.ToJson();
-                        }
-                        pipe.Write(buffer, 0, buffer.Length);
-
-                        lock (this)
-                        {
+                            pipe.Write(buffer, 0, buffer.Length);
                             // Added only after the initial write succeeds. A client that failed
                             // that write is disposed instead.
                             pipes.Add(pipe);

@@ -44,5 +44,13 @@ namespace Tests.Libraries
             Assert.Equal("CN=Board", read.Certificate);
             Assert.Equal(new[] { "not authenticated" }, read.Warnings);
         }
+
+        [Fact]
+        public void StatusMessagesWithTheSameWarningsAreEqual()
+        {
+            StatusMessage a = new StatusMessage { Warnings = { "expired" } }, b = new StatusMessage { Warnings = { "expired" } };
+            Assert.True(a == b);
+            Assert.Equal(a.GetHashCode(), b.GetHashCode());
+        }
     }
 }
