@@ -129,7 +129,8 @@ namespace CommonLib {
             int result;
             bool check;
             config.hwndParent			= owner?.Handle ?? IntPtr.Zero;
-            config.hInstance			= IntPtr.Zero;
+            // The module that holds the icons set by resource ID; the standard icons need none.
+            config.hInstance			= Marshal.GetHINSTANCE(System.Reflection.Assembly.GetEntryAssembly().ManifestModule);
             config.dwFlags				= 0;
             config.dwCommonButtons		= CommonButtons;
             config.pszWindowTitle		= Caption;
@@ -158,7 +159,7 @@ namespace CommonLib {
             config.cbSize				= (uint)Marshal.SizeOf(config);
 
             // Each option property adds its TASKDIALOG_FLAGS bit, and options left false add
-            // nothing to dwFlags.
+            // nothing to dwFlags. A TimerTick handler adds the timer callback flag.
             if (ExpandToFootnote)
                 config.dwFlags |= TASKDIALOG_FLAGS.TDF_EXPAND_FOOTER_AREA;
             if (Expanded)
@@ -177,6 +178,8 @@ namespace CommonLib {
                 config.dwFlags |= TASKDIALOG_FLAGS.TDF_SIZE_TO_CONTENT;
             if (RightToLeftLayout)
                 config.dwFlags |= TASKDIALOG_FLAGS.TDF_RTL_LAYOUT;
+            if (TimerTick != null)
+                config.dwFlags |= TASKDIALOG_FLAGS.TDF_CALLBACK_TIMER;
 
             Marshal.ThrowExceptionForHR(ComCtl32.TaskDialogIndirect(ref config, out result, out int _, out check), new IntPtr(-1));
 
