@@ -20,8 +20,8 @@ namespace CommonLib
 		{
 			if (key == (Char)Keys.Back || key == (Char)Keys.Enter || key == (Char)Keys.Escape)
 				return true;
-			// Limits input to chars below 0xFF so the (Byte) cast in parsing keeps the char code.
-			return key < 0xFF && !Char.IsControl(key);
+			// Limits input to chars up to 0xFF so the (Byte) cast in parsing keeps the char code.
+			return key <= 0xFF && !Char.IsControl(key);
 		}
 
 		#endregion

@@ -349,8 +349,12 @@ namespace CommonLib
                 return false;
             }
 
-            // A sign followed directly by whitespace, as in "- ", falls through to the whitespace
-            // loop and returns true.
+            // A sign followed directly by whitespace, as in "- ", has no digits and is rejected.
+            if (!char.IsDigit(arg[i]))
+            {
+                return false;
+            }
+
             while (char.IsDigit(arg[i]))
             {
                 if (++i >= arg.Length)

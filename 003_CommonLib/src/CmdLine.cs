@@ -595,6 +595,10 @@ namespace CommonLib
           return false;
       }
 
+      // a number needs a digit here, so a sign followed by whitespace, as in "- ", is none
+      if ( !char.IsDigit( arg[ i ] ) )
+        return false;
+
       // skip the digits up to the end of the argument
       while ( char.IsDigit( arg[ i ] ) )
       {
