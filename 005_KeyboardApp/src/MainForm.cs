@@ -145,7 +145,14 @@ namespace KeyboardApp
             // Only sent while running. The connect path sets the LEDs itself after SetRunning.
             if (secureboard.IsRunning)
             {
-                await secureboard.SetLeds(keyboard.NumLockState, keyboard.CapsLockState);
+                try
+                {
+                    await secureboard.SetLeds(keyboard.NumLockState, keyboard.CapsLockState);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex);
+                }
             }
         }
 

@@ -176,6 +176,35 @@ namespace Tests.KeyboardApp
             Assert.True(Until(() => Leds == "0", 5));
         }
 
+        /// <summary>Runs what is posted to it through the UI thread and keeps what that throws (Mono's Invoke would drop it).</summary>
+        private class ThrowRecorder : SynchronizationContext
+        {
+            public readonly List<Exception> Errors = new List<Exception>();
+            private readonly SynchronizationContext ui = new WindowsFormsSynchronizationContext();
+
+            public override void Post(SendOrPostCallback d, object state) =>
+                ui.Post(s => { try { d(s); } catch (Exception e) { Errors.Add(e); } }, state);
+        }
+
+        [Fact]
+        public void Job3_CapsLockWhileTheDeviceGoesAwayThrowsNothing()
+        {
+            StartDevice();
+            StartForm();
+            Assert.True(Until(() => Leds == "0"));
+            var recorder = new ThrowRecorder();
+            SynchronizationContext.SetSynchronizationContext(recorder);
+            // Nothing is pumped until the device is gone, so the LED update for Caps Lock finds no link.
+            using (var press = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} --caps") { UseShellExecute = false, RedirectStandardOutput = true }))
+                press.WaitForExit();
+            StopDevice();
+            Assert.True(Until(() => Overlay.ToArgb() == Color.Red.ToArgb()));
+            Until(() => false, 1);
+            // Caps Lock of the X display back off for the other tests.
+            Run("xdotool", "key Caps_Lock");
+            Assert.Empty(recorder.Errors);
+        }
+
         [Fact]
         public void Job4_NotPersonalizedRetriesAndReconnectsAfterTheDeviceWasAway()
         {
