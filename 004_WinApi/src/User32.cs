@@ -111,17 +111,16 @@ namespace WinApi
         }
 
         /// <summary>
-        /// Explicit layout overlays the three input kinds at offset 4, the size of Type. This
-        /// matches the native union only in a 32-bit process. On 64-bit the union is 8-aligned, so
-        /// the native offset is 8 and cbSize must be the native size.
+        /// Explicit layout overlays the three input kinds at offset 8, where the native union lies
+        /// in a 64-bit process (it is 8-aligned there). A 32-bit process would need offset 4.
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
         public struct INPUT
         { 
             [FieldOffset(0)] public InputType Type;
-            [FieldOffset(4)] public HARDWAREINPUT Hardware;
-            [FieldOffset(4)] public KEYBDINPUT Keyboard;
-            [FieldOffset(4)] public MOUSEINPUT Mouse;
+            [FieldOffset(8)] public HARDWAREINPUT Hardware;
+            [FieldOffset(8)] public KEYBDINPUT Keyboard;
+            [FieldOffset(8)] public MOUSEINPUT Mouse;
         }
 
         public enum InputType : uint

@@ -432,12 +432,17 @@ static BOOL x_init(void)
     return x.display != NULL;
 }
 
-/* INPUT as WinApi.User32 declares it: Type at 0, the KEYBDINPUT at 4 (Vk, Scan, Flags); the
- * elements are size bytes apart. Only keyboard inputs are injected; returns how many were. */
+/* INPUT as Windows lays it out: type, then the union of the input kinds (MOUSEINPUT the largest),
+ * aligned for their pointer-sized dwExtraInfo (offset 8 in a 64-bit process); the elements are
+ * size bytes apart. Only keyboard inputs are injected; returns how many were. */
+typedef struct { int32_t dx, dy; uint32_t mouseData, dwFlags, time; uintptr_t dwExtraInfo; } MOUSEINPUT;
+typedef struct { uint16_t wVk, wScan; uint32_t dwFlags, time; uintptr_t dwExtraInfo; } KEYBDINPUT;
+typedef struct { uint32_t type; union { MOUSEINPUT mi; KEYBDINPUT ki; } u; } INPUT;
+
 uint32_t SendInput(uint32_t count, const uint8_t *inputs, int32_t size)
 {
     uint32_t sent = 0;
-    if (size < 12) return fail(ERROR_INVALID_PARAMETER);
+    if (size != (int32_t)sizeof(INPUT)) return fail(ERROR_INVALID_PARAMETER);
     pthread_mutex_lock(&lock);
     if (!x_init()) {
         pthread_mutex_unlock(&lock);
@@ -447,9 +452,9 @@ uint32_t SendInput(uint32_t count, const uint8_t *inputs, int32_t size)
         const uint8_t *input = inputs + (size_t)i * size;
         uint16_t vk;
         uint32_t type, flags;
-        memcpy(&type, input, 4);
-        memcpy(&vk, input + 4, 2);
-        memcpy(&flags, input + 8, 4);
+        memcpy(&type, input + offsetof(INPUT, type), 4);
+        memcpy(&vk, input + offsetof(INPUT, u.ki.wVk), 2);
+        memcpy(&flags, input + offsetof(INPUT, u.ki.dwFlags), 4);
         if (type != 1) continue; /* INPUT_KEYBOARD */
         /* Virtual-key codes with KEYEVENTF_EXTENDEDKEY (1) and KEYEVENTF_KEYUP (2). */
         const struct key *k = key_by_vk(vk, flags & 1);
