@@ -52,6 +52,18 @@ namespace Tests.Libraries
         }
 
         [Fact]
+        public void AResetReadBeforeSaveIsStillSaved()
+        {
+            var settings = New();
+            settings.LogLevel = EventLogEntryType.Warning;
+            settings.Save();
+            settings.LogLevel = EventLogEntryType.Error;
+            Assert.Equal(EventLogEntryType.Error, settings.LogLevel);
+            settings.Save();
+            Assert.Equal(EventLogEntryType.Error, New().LogLevel);
+        }
+
+        [Fact]
         public void ExportedChangesImportIntoAnotherInstanceAndSave()
         {
             string json;

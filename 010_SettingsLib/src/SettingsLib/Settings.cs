@@ -144,15 +144,16 @@ namespace SettingsLib {
         }
 
         private object GetValue(string name, object defaultValue) {
-            // A cached null counts as a miss, so a pending delete is not returned; the registry
-            // value or the default is read instead and replaces the cache entry.
-            if (!cache.ContainsKey(name) || cache[name].Value == null) {
+            // A cached null that is not a pending delete counts as a miss; the registry value or the
+            // default is read instead and replaces the cache entry. A pending delete reads as the
+            // default and stays queued for Save.
+            if (!cache.ContainsKey(name) || cache[name].Value == null && !cache[name].Changed) {
                 Object registryValue = key != null ? key.GetValue(name, defaultValue) : defaultValue;
                 cache[name] = new CacheEntry {
                     Value = registryValue
                 };
             }
-            return cache[name].Value;
+            return cache[name].Value ?? defaultValue;
         }
 
         private void SetOrDeleteValue(string name, object value, RegistryValueKind valueKind) {
