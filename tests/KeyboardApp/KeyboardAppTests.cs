@@ -278,6 +278,19 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
+        public void TrayMenuWithASeparatorTranslates()
+        {
+            using (var window = new Form())
+            using (var icon = new NotifyIcon { Text = "SecureBoard", ContextMenuStrip = new ContextMenuStrip() })
+            {
+                icon.ContextMenuStrip.Items.Add(new ToolStripMenuItem("Exit"));
+                icon.ContextMenuStrip.Items.Add(new ToolStripSeparator());
+                LocalizationLib.Localization.TranslateForm(window, icon);
+                Assert.Equal("Exit", icon.ContextMenuStrip.Items[0].Text);
+            }
+        }
+
+        [Fact]
         public void VirtualKeyboardInjectsOnlyWhatChanged()
         {
             var box = FocusedTextBox();

@@ -61,7 +61,7 @@ namespace LocalizationLib
                 return;
             }
 
-            foreach (ToolStripMenuItem item in icon.ContextMenuStrip?.Items)
+            foreach (ToolStripItem item in icon.ContextMenuStrip?.Items)
             {
                 item.Text = _(item.Text);
             }
