@@ -193,6 +193,7 @@ namespace Tests.KeyboardApp
             StartForm();
             Assert.True(Until(() => Leds == "0"));
             var recorder = new ThrowRecorder();
+            var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(recorder);
             // Nothing is pumped until the device is gone, so the LED update for Caps Lock finds no link.
             using (var press = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} --caps") { UseShellExecute = false, RedirectStandardOutput = true }))
@@ -202,6 +203,7 @@ namespace Tests.KeyboardApp
             Until(() => false, 1);
             // Caps Lock of the X display back off for the other tests.
             Run("xdotool", "key Caps_Lock");
+            SynchronizationContext.SetSynchronizationContext(context);
             Assert.Empty(recorder.Errors);
         }
 
