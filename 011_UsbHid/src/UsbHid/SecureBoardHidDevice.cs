@@ -132,6 +132,9 @@ namespace UsbHid
         {
             // No matter in which state we are (unknwon packet length, known packet length of fragmented packets) -> Send a cancel message
             base.Write(cancelRecord, 0, cancelRecord.Length);
+            txPacket.Clear();
+            rxPacketRemaining = 0;
+            rxStream.SetLength(0);
             ResetPendingApplicationData();
 
             // read a possible answer from the server to "clear" the buffers
