@@ -264,5 +264,20 @@ namespace Tests.DevicePersonalization
             }
             File.Delete(path);
         }
+
+        [Fact]
+        public void ADroppedConnectionFailsAControlRequestWaitingForAnother()
+        {
+            int port = new Random().Next(20000, 40000);
+            var device = new DeviceStandIn("SN47", "1.0.2.3", port);
+            using (var board = new SecureBoard())
+            {
+                board.ConnectTcpAsync("127.0.0.1", port, X509.FromPEMString(global::DevicePersonalization.Properties.Resources.FactoryCA), null).Wait();
+                board.GetFirmwareVersion(); // holds the control transfer until its reply
+                var second = board.SetLeds(false, true);
+                device.Dispose(); // the connection drops
+                Assert.Throws<AggregateException>(() => second.Wait(10000));
+            }
+        }
     }
 }

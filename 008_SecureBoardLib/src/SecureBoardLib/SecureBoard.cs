@@ -310,8 +310,9 @@ namespace SecureBoardLib
 				throw new InvalidOperationException();
 
 			// Only one control transfer runs at a time; the read task uses the held semaphore
-			// (count 0) to route replies to the queue.
-			await controlXferSemaphore.WaitAsync();
+			// (count 0) to route replies to the queue. A waiting transfer is cancelled when the
+			// connection is torn down.
+			await controlXferSemaphore.WaitAsync(readTaskCancellationToken.Token);
 			try
 			{
 				// Set-up Stage TX
