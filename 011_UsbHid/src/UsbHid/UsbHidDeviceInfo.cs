@@ -38,80 +38,85 @@ namespace UsbHid
                 Size = Marshal.SizeOf(typeof(DeviceInterfaceData))
             };
 
-            for (uint c = 0; SetupApi.SetupDiEnumDeviceInterfaces(devInfoSet, 0, ref guid, c, ref iface); c++)
+            try
             {
-                var device = new UsbHidDeviceInfo();
-                device.Path = GetDevicePath(devInfoSet, ref iface);
-
-                // The device is opened with sharing, so devices already open elsewhere in shared
-                // mode can still be listed. A device that can't be opened is skipped.
-                var deviceHandle = Kernel32.CreateFile(device.Path, Kernel32.DesiredAccess.GenericRead | Kernel32.DesiredAccess.GenericWrite, Kernel32.ShareMode.Read | Kernel32.ShareMode.Write, IntPtr.Zero, Kernel32.CreationDisposition.OpenExisting, Kernel32.FlagsAndAttributes.Overlapped, IntPtr.Zero);
-
-                if (deviceHandle == Kernel32.INVALID_HANDLE_VALUE)
+                for (uint c = 0; SetupApi.SetupDiEnumDeviceInterfaces(devInfoSet, 0, ref guid, c, ref iface); c++)
                 {
-                    continue;
+                    var device = new UsbHidDeviceInfo();
+                    device.Path = GetDevicePath(devInfoSet, ref iface);
+
+                    // The device is opened with sharing, so devices already open elsewhere in shared
+                    // mode can still be listed. A device that can't be opened is skipped.
+                    var deviceHandle = Kernel32.CreateFile(device.Path, Kernel32.DesiredAccess.GenericRead | Kernel32.DesiredAccess.GenericWrite, Kernel32.ShareMode.Read | Kernel32.ShareMode.Write, IntPtr.Zero, Kernel32.CreationDisposition.OpenExisting, Kernel32.FlagsAndAttributes.Overlapped, IntPtr.Zero);
+
+                    if (deviceHandle == Kernel32.INVALID_HANDLE_VALUE)
+                    {
+                        continue;
+                    }
+
+                    // The same buffer is reused for each string. A failed call leaves that property as
+                    // "".
+                    var sb = new StringBuilder(256);
+                    if (Hid.HidD_GetManufacturerString(deviceHandle, sb, sb.Capacity))
+                    {
+                        device.Manufacturer = sb.ToString();
+                    }
+
+                    if (Hid.HidD_GetProductString(deviceHandle, sb, sb.Capacity))
+                    {
+                        device.Product = sb.ToString();
+                    }
+
+                    if (Hid.HidD_GetSerialNumberString(deviceHandle, sb, sb.Capacity))
+                    {
+                        device.SerialNumber = sb.ToString();
+                    }
+
+                    var attr = new Hid.HidDAttributtes
+                    {
+                        Size = Marshal.SizeOf(typeof(Hid.HidDAttributtes))
+                    };
+
+                    // A device without attributes can't be filtered by ID, so its handle is closed and
+                    // it is skipped.
+                    if (!Hid.HidD_GetAttributes(deviceHandle, ref attr))
+                    {
+                        Kernel32.CloseHandle(deviceHandle);
+                        continue;
+                    }
+
+                    device.VendorID = attr.VendorID;
+                    device.ProductID = attr.ProductID;
+
+                    // Filters run only after the handle is closed, so a device skipped by a filter
+                    // never leaks its handle.
+                    if (!Kernel32.CloseHandle(deviceHandle))
+                    {
+                        throw new Win32Exception();
+                    }
+
+                    if (vendorId != 0 && device.VendorID != vendorId)
+                    {
+                        continue;
+                    }
+
+                    if (productId != 0 && device.ProductID != productId)
+                    {
+                        continue;
+                    }
+
+                    if (productSring != null && !productSring.Equals(device.Product))
+                    {
+                        continue;
+                    }
+
+                    results.Add(device);
                 }
-
-                // The same buffer is reused for each string. A failed call leaves that property as
-                // "".
-                var sb = new StringBuilder(256);
-                if (Hid.HidD_GetManufacturerString(deviceHandle, sb, sb.Capacity))
-                {
-                    device.Manufacturer = sb.ToString();
-                }
-
-                if (Hid.HidD_GetProductString(deviceHandle, sb, sb.Capacity))
-                {
-                    device.Product = sb.ToString();
-                }
-
-                if (Hid.HidD_GetSerialNumberString(deviceHandle, sb, sb.Capacity))
-                {
-                    device.SerialNumber = sb.ToString();
-                }
-
-                var attr = new Hid.HidDAttributtes
-                {
-                    Size = Marshal.SizeOf(typeof(Hid.HidDAttributtes))
-                };
-
-                // A device without attributes can't be filtered by ID, so its handle is closed and
-                // it is skipped.
-                if (!Hid.HidD_GetAttributes(deviceHandle, ref attr))
-                {
-                    Kernel32.CloseHandle(deviceHandle);
-                    continue;
-                }
-
-                device.VendorID = attr.VendorID;
-                device.ProductID = attr.ProductID;
-
-                // Filters run only after the handle is closed, so a device skipped by a filter
-                // never leaks its handle.
-                if (!Kernel32.CloseHandle(deviceHandle))
-                {
-                    throw new Win32Exception();
-                }
-
-                if (vendorId != 0 && device.VendorID != vendorId)
-                {
-                    continue;
-                }
-
-                if (productId != 0 && device.ProductID != productId)
-                {
-                    continue;
-                }
-
-                if (productSring != null && !productSring.Equals(device.Product))
-                {
-                    continue;
-                }
-
-                results.Add(device);
             }
-
-            SetupApi.SetupDiDestroyDeviceInfoList(devInfoSet);
+            finally
+            {
+                SetupApi.SetupDiDestroyDeviceInfoList(devInfoSet);
+            }
 
             return results;
         }
