@@ -168,10 +168,7 @@ namespace UsbHid
             {
                 // The lambda only starts the async method, so the read task has usually finished
                 // already. Cancelling the token is still what ends the read loop.
-                if (readTask.Status == TaskStatus.Running)
-                {
-                    readTaskCancellationToken.Cancel();
-                }
+                readTaskCancellationToken.Cancel();
 
                 readTask.Wait();
 
