@@ -163,6 +163,8 @@ namespace SecureBoardLib
 		{
 			var request = new ControlRequest(ControlRequest.Command.GetFirmwareVersion, 0, 0, 4);
 			var response = await DoControlXfer(request);
+			if (response.IsStalled)
+				throw new IOException("Firmware version request stalled!");
 			return $"{response.Data[0]}.{response.Data[1]}.{response.Data[2]}.{response.Data[3]}";
 		}
 
