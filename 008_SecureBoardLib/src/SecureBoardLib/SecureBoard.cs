@@ -163,6 +163,8 @@ namespace SecureBoardLib
 		{
 			var request = new ControlRequest(ControlRequest.Command.GetFirmwareVersion, 0, 0, 4);
 			var response = await DoControlXfer(request);
+			if (response.IsStalled)
+				throw new IOException("Firmware version request stalled!");
 			return $"{response.Data[0]}.{response.Data[1]}.{response.Data[2]}.{response.Data[3]}";
 		}
 
@@ -310,8 +312,9 @@ namespace SecureBoardLib
 				throw new InvalidOperationException();
 
 			// Only one control transfer runs at a time; the read task uses the held semaphore
-			// (count 0) to route replies to the queue.
-			await controlXferSemaphore.WaitAsync();
+			// (count 0) to route replies to the queue. A waiting transfer is cancelled when the
+			// connection is torn down.
+			await controlXferSemaphore.WaitAsync(readTaskCancellationToken.Token);
 			try
 			{
 				// Set-up Stage TX
