@@ -174,7 +174,6 @@ namespace OpenSsl
 			}
 			finally
 			{
-				plainOutputPipeClientStream.Close();
 				plainOutputPipeServerStream.Close();
 				innerStream.Close();
 				Status = TlsStreamStatus.Finished;
@@ -239,17 +238,21 @@ namespace OpenSsl
 		{
 			byte[] buffer = new byte[256];
 			int readLength;
-			unsafe
+			do
 			{
-				fixed (byte* p = buffer)
+				unsafe
 				{
-					readLength = Native.ExpectIOSuccess(ssl, Native.SSL_read(ssl, (IntPtr)p, buffer.Length));
+					fixed (byte* p = buffer)
+					{
+						readLength = Native.ExpectIOSuccess(ssl, Native.SSL_read(ssl, (IntPtr)p, buffer.Length));
+					}
+				}
+				if (readLength > 0)
+				{
+					plainOutputPipeServerStream.Write(buffer, 0, readLength);
 				}
 			}
-			if (readLength > 0)
-			{
-				plainOutputPipeServerStream.Write(buffer, 0, readLength);
-			}
+			while (readLength > 0);
 		}
 
 		private void TryWriteCipherOutput()
@@ -447,7 +450,7 @@ namespace OpenSsl
 			{
 				throw new ObjectDisposedException(GetType().FullName);
 			}
-			if (Status != TlsStreamStatus.Connected)
+			if (Status != TlsStreamStatus.Connected && Status != TlsStreamStatus.Finished)
 			{
 				throw new InvalidOperationException();
 			}

@@ -1,6 +1,11 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Threading;
+using System.Threading.Tasks;
 using OpenSsl;
 using Xunit;
 
@@ -43,6 +48,46 @@ namespace Tests.Libraries
 
                 var ex = Assert.Throws<OpenSslException>(() => EvpPKey.FromFile(keyFile, "wrong"));
                 Assert.Contains(ex.Errors, e => e.Reason == "bad decrypt");
+            }
+        }
+
+        /// <summary>A TLS 1.3 peer (python3) that sends size bytes in one record, then closes or waits for the client to close.</summary>
+        private static Process Peer(int size, bool close, out int port)
+        {
+            var ca = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "factory_ca");
+            var script = "import socket,ssl;c=ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER);c.load_cert_chain('" + ca + ".pem','" + ca + ".key');c.num_tickets=0;"
+                + "s=socket.create_server(('127.0.0.1',0));print(s.getsockname()[1],flush=True);t=c.wrap_socket(s.accept()[0],server_side=True);t.sendall(b'x'*" + size + ");"
+                + (close ? "t.close()" : "t.recv(1)");
+            var peer = Process.Start(new ProcessStartInfo("python3", "-c \"" + script + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            port = int.Parse(peer.StandardOutput.ReadLine());
+            return peer;
+        }
+
+        [Fact]
+        public void TlsRecordLongerThan256BytesIsReadWhole()
+        {
+            using (var peer = Peer(1000, false, out int port))
+            using (var tcp = new TcpClient("127.0.0.1", port))
+            using (var tls = new TlsStream(tcp.GetStream()))
+            {
+                tls.Handshake();
+                var buffer = new byte[1000];
+                int got = 0, n;
+                var reading = Task.Run(() => { while (got < buffer.Length && (n = tls.Read(buffer, got, buffer.Length - got)) > 0) got += n; });
+                Assert.True(reading.Wait(10000), $"{got} of 1000 bytes read");
+            }
+        }
+
+        [Fact]
+        public void DataSentBeforeThePeerClosesIsStillRead()
+        {
+            using (var peer = Peer(100, true, out int port))
+            using (var tcp = new TcpClient("127.0.0.1", port))
+            using (var tls = new TlsStream(tcp.GetStream()))
+            {
+                tls.Handshake();
+                Assert.True(SpinWait.SpinUntil(() => tls.Status == TlsStream.TlsStreamStatus.Finished, 10000));
+                Assert.Equal(100, tls.Read(new byte[200], 0, 200));
             }
         }
     }
