@@ -156,7 +156,7 @@ namespace OpenSsl
         public delegate void SSL_CTX_keylog_cb_func(IntPtr ssl, IntPtr line);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate void SSL_verify_cb(int preverify_ok, IntPtr x509StoreCtx);
+        public delegate int SSL_verify_cb(int preverify_ok, IntPtr x509StoreCtx);
 
         /// <summary>
         /// Returns the password length written into buf, which holds at most size bytes; rwflag is
