@@ -171,6 +171,9 @@ namespace OpenSsl
         public static extern IntPtr ASN1_STRING_get0_data(IntPtr asn1string);
 
         [DllImport(CRYPTODLLNAME, CallingConvention = CallingConvention.Cdecl)]
+        public static extern int ASN1_STRING_length(IntPtr asn1string);
+
+        [DllImport(CRYPTODLLNAME, CallingConvention = CallingConvention.Cdecl)]
         public static extern int ASN1_TIME_print(IntPtr bio, IntPtr time);
 
         [DllImport(CRYPTODLLNAME, CallingConvention = CallingConvention.Cdecl)]

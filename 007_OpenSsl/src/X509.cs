@@ -485,8 +485,10 @@ namespace OpenSsl
             {
                 return null;
             }
-            // The raw entry bytes are read as an ANSI string.
-            return Marshal.PtrToStringAnsi(stringData);
+            // The raw entry bytes are read as a UTF-8 string.
+            var bytes = new byte[ASN1_STRING_length(data)];
+            Marshal.Copy(stringData, bytes, 0, bytes.Length);
+            return Encoding.UTF8.GetString(bytes);
         }
     }
 }
