@@ -221,11 +221,11 @@ namespace KeyboardApp
 
         private void Secureboard_HidReportReceivedEvent(object sender, HidReportReceivedEventArgs e)
         {
-            // Reports may arrive off the UI thread. Invoke blocks the caller until the report is
-            // handled, which keeps reports in order.
+            // Reports may arrive off the UI thread. BeginInvoke posts them in order without
+            // holding the read task, which the UI thread may be waiting for in Dispose.
             if (InvokeRequired)
             {
-                Invoke(new MethodInvoker(() =>
+                BeginInvoke(new MethodInvoker(() =>
                 {
                     Secureboard_HidReportReceivedEvent(sender, e);
                 }));

@@ -163,6 +163,23 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
+        public void Job2_AKeyWaitingForTheUiThreadDoesNotHoldTheReadTask()
+        {
+            StartDevice();
+            StartForm();
+            Assert.True(Until(() => Leds == "0"));
+            Until(() => false, 0.5);
+            var board = (SecureBoard)typeof(MainForm).GetField("secureboard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            // Nothing is pumped while the key's report arrives and the firmware version is asked
+            // for: the read task that closing waits for must still take the reply.
+            using (var press = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} --type a") { UseShellExecute = false, RedirectStandardOutput = true }))
+                press.WaitForExit();
+            bool answered = System.Threading.Tasks.Task.Run(board.GetFirmwareVersion).Wait(5000);
+            Until(() => false, 0.5);
+            Assert.True(answered);
+        }
+
+        [Fact]
         public void Job3_CapsLockTogglesTheLedAndTheKeepAliveResendsIt()
         {
             StartDevice();
