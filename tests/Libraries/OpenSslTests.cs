@@ -46,8 +46,9 @@ namespace Tests.Libraries
                 using (var loadedKey = EvpPKey.FromFile(keyFile, "secret"))
                     Assert.Equal(userKey.PrivateKeyToPEMString("x").Length, loadedKey.PrivateKeyToPEMString("x").Length);
 
-                var ex = Assert.Throws<OpenSslException>(() => EvpPKey.FromFile(keyFile, "wrong"));
-                Assert.Contains(ex.Errors, e => e.Reason == "bad decrypt");
+                // Mostly "bad decrypt"; about one wrong key in 256 still ends in valid padding and
+                // fails in the key's decoding instead.
+                Assert.NotEmpty(Assert.Throws<OpenSslException>(() => EvpPKey.FromFile(keyFile, "wrong")).Errors);
             }
         }
 
