@@ -176,7 +176,7 @@ namespace Tests.DevicePersonalization
         }
 
         [Fact]
-        public void HidReportsCarryRecordsPaddedAndHandThemOutInPieces()
+        public void HidReportsCarryRecordsPaddedAndHandThemOutInPiecesUntilAReset()
         {
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sock");
             using (var listener = new Socket(AddressFamily.Unix, SocketType.Seqpacket, ProtocolType.Unspecified))
@@ -208,6 +208,21 @@ namespace Tests.DevicePersonalization
                     Assert.Equal(new[] { 50, 14, 6 }, read);
                     Assert.Equal(record, received);
                     Assert.True(hid.PendingApplicationData);
+
+                    // A reset drops a partly written and a partly read record.
+                    peer.ReceiveTimeout = 2000;
+                    var first = new byte[] { 0 }.Concat(record.Take(64)).ToArray();
+                    hid.Write(record, 0, 3);
+                    peer.Send(first);
+                    Assert.Equal(50, hid.ReadAsync(report, 0, 50).Result);
+                    hid.ResetAsync().Wait();
+                    Assert.Equal(65, peer.Receive(report)); // the cancel record
+                    hid.Write(record, 0, record.Length);
+                    Assert.Equal(65, peer.Receive(report));
+                    Assert.Equal(first, report.Take(65));
+                    peer.Send(first);
+                    Assert.Equal(64, hid.ReadAsync(report, 0, 100).Result);
+                    Assert.Equal(record.Take(64), report.Take(64));
                 }
             }
             File.Delete(path);
@@ -231,38 +246,6 @@ namespace Tests.DevicePersonalization
             }
 
             public override EndPoint Create(SocketAddress address) => this;
-        }
-
-        [Fact]
-        public void HidResetDropsPartlyWrittenAndPartlyReadRecords()
-        {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sock");
-            using (var listener = new Socket(AddressFamily.Unix, SocketType.Seqpacket, ProtocolType.Unspecified))
-            {
-                listener.Bind(new UnixEndPoint(path));
-                listener.Listen(1);
-                using (var hid = new SecureBoardHidDevice(path))
-                using (var peer = listener.Accept())
-                {
-                    peer.ReceiveTimeout = 2000;
-                    var record = new byte[] { 0x17, 3, 3, 0, 65 }.Concat(Enumerable.Range(1, 65).Select(i => (byte)i)).ToArray();
-                    var report = new byte[] { 0 }.Concat(record.Take(64)).ToArray();
-                    var buffer = new byte[100];
-                    hid.Write(record, 0, 3);
-                    peer.Send(report);
-                    Assert.Equal(50, hid.ReadAsync(buffer, 0, 50).Result);
-                    hid.ResetAsync().Wait();
-                    Assert.Equal(65, peer.Receive(buffer)); // the cancel record
-
-                    hid.Write(record, 0, record.Length);
-                    Assert.Equal(65, peer.Receive(buffer));
-                    Assert.Equal(report, buffer.Take(65));
-                    peer.Send(report);
-                    Assert.Equal(64, hid.ReadAsync(buffer, 0, 100).Result);
-                    Assert.Equal(record.Take(64), buffer.Take(64));
-                }
-            }
-            File.Delete(path);
         }
 
         [Fact]
