@@ -93,8 +93,17 @@ namespace Tests.KeyboardApp
             device = null;
         }
 
-        private void Press(params string[] arguments) =>
-            Run("python3", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} " + string.Join(" ", arguments));
+        private string DeviceCommand(string arguments) =>
+            $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} {arguments}";
+
+        private void Press(params string[] arguments) => Run("python3", DeviceCommand(string.Join(" ", arguments)));
+
+        /// <summary>Presses on the device while the UI thread handles nothing.</summary>
+        private void PressUnpumped(string arguments)
+        {
+            using (var press = Process.Start(new ProcessStartInfo("python3", DeviceCommand(arguments)) { UseShellExecute = false, RedirectStandardOutput = true }))
+                press.WaitForExit();
+        }
 
         private void StartForm(BlockInputCondition block = BlockInputCondition.Never, string ca = null)
         {
@@ -172,8 +181,7 @@ namespace Tests.KeyboardApp
             var board = (SecureBoard)typeof(MainForm).GetField("secureboard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             // Nothing is pumped while the key's report arrives and the firmware version is asked
             // for: the read task that closing waits for must still take the reply.
-            using (var press = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} --type a") { UseShellExecute = false, RedirectStandardOutput = true }))
-                press.WaitForExit();
+            PressUnpumped("--type a");
             bool answered = System.Threading.Tasks.Task.Run(board.GetFirmwareVersion).Wait(5000);
             Until(() => false, 0.5);
             Assert.True(answered);
@@ -213,8 +221,7 @@ namespace Tests.KeyboardApp
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(recorder);
             // Nothing is pumped until the device is gone, so the LED update for Caps Lock finds no link.
-            using (var press = Process.Start(new ProcessStartInfo("python3", $"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "stubs", "device", "secureboard_device.py")} --state {device.State} --caps") { UseShellExecute = false, RedirectStandardOutput = true }))
-                press.WaitForExit();
+            PressUnpumped("--caps");
             StopDevice();
             Assert.True(Until(() => Overlay.ToArgb() == Color.Red.ToArgb()));
             Until(() => false, 1);
