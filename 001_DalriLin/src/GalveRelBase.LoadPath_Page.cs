@@ -67,7 +67,7 @@ namespace DalriLin
         protected virtual void InitLoadPathPage()
         {
             // Set the next page.
-            wizpgLoad.NextPage = RecordingMode ? wizpgBatch : (WizardPage)wizpgExecute;
+            wizpgLoad.NextPage = RecordingMode ? wizpgBatch : wizpgExecute;
         }
 
         //
