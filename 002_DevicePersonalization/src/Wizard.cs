@@ -480,7 +480,7 @@ namespace DevicePersonalization
         private void ValidateCertPage()
         {
             bool allowNext = true;
-            allowNext = UpdateStatusLabel(this.labelCountryStatus, (textBoxCountry.TextLength == 2)) && allowNext;
+            allowNext = UpdateStatusLabel(this.labelCountryStatus, (textBoxCountry.TextLength == SecureBoardCertificate.CountryLength)) && allowNext;
             allowNext = UpdateStatusLabel(this.labelCommonNameStatus, !string.IsNullOrWhiteSpace(this.textBoxCommonName.Text)) && allowNext;
             allowNext = UpdateStatusLabel(this.labelOrganizationStatus, !string.IsNullOrWhiteSpace(this.textBoxOrganization.Text)) && allowNext;
             this.wizpgCert.AllowNext = allowNext || Program.RecordingMode;
