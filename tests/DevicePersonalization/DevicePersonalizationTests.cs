@@ -30,7 +30,7 @@ namespace Tests.DevicePersonalization
         }
     }
 
-    /// <summary>Helpers: 002's Program and Wizard as a user drives them.</summary>
+    /// <summary>Helpers: DevicePersonalization's Program and Wizard as a user drives them.</summary>
     internal static class Dp
     {
 

@@ -8,7 +8,7 @@ namespace Tests.Libraries
     public class SettingsTests
     {
         // Not disposed: under Mono, closing one key makes every other open handle to the same key
-        // unusable, and 002 keeps its user settings open for the whole process.
+        // unusable, and DevicePersonalization keeps its user settings open for the whole process.
         private static Settings New() => new Settings(Registry.CurrentUser);
 
         private static void Reset(Settings settings)
