@@ -255,7 +255,7 @@ namespace CommonLib
         protected static string GetOption(string arg)
         {
             // A lone "-" or "/" is too short to name an option. "--" on its own is rejected too.
-            if (arg == null || arg.Length < (2 + 0)
+            if (arg == null || arg.Length < 2
                 || arg == "--")
             {
                 throw new NoOptionException(arg);
@@ -308,14 +308,14 @@ namespace CommonLib
         {
             // Matches the leading "-" or "/" of "--x" as well, so double-dash options count as
             // options here.
-            return arg?.Length >= (2 + 0) && "-/".Contains(arg.Substring(0, 1)) && arg != "--";
+            return arg?.Length >= 2 && "-/".Contains(arg.Substring(0, 1)) && arg != "--";
         }
         protected static bool IsValue(string arg)
         {
             // An empty string counts as a value. So does anything not beginning with "-", "/" or
             // "--".
-            if (arg != null && (arg.Length < (2 + 0) || arg.Substring(0, 2) != "--")
-                && (arg.Length < (1 + 0) || !"-/".Contains(arg.Substring(0, 1))))
+            if (arg != null && (arg.Length < 2 || arg.Substring(0, 2) != "--")
+                && (arg.Length < 1 || !"-/".Contains(arg.Substring(0, 1))))
             {
                 return true;
             }
