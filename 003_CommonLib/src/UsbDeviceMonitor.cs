@@ -54,8 +54,8 @@ namespace CommonLib
       /// <summary>
       /// A null filter matches any ID.
       /// </summary>
-      public virtual bool IsMatchingVendorID(ushort idVendor) => (int?)VendorID == idVendor || VendorID == null;
-      public virtual bool IsMatchingProductID(ushort idProduct) => (int?)ProductID == idProduct || ProductID == null;
+      public virtual bool IsMatchingVendorID(ushort idVendor) => VendorID == idVendor || VendorID == null;
+      public virtual bool IsMatchingProductID(ushort idProduct) => ProductID == idProduct || ProductID == null;
       /// <summary>
       /// Nothing matches once monitoring has stopped.
       /// </summary>
