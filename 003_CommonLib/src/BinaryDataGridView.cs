@@ -245,10 +245,10 @@ namespace CommonLib
 				ClearSelection(GetColumn(curr), GetRow(curr), true);
 				return;
 			}
-			// x is the lower and y the higher index, whichever end the user started from.
-			var x = mark > curr ? curr : mark;
-			var y = mark > curr ? mark : curr;
-			SelectCells(GetColumn(x), GetRow(x), GetColumn(y), GetRow(y));
+			// first is the lower and last the higher index, whichever end the user started from.
+			var first = mark > curr ? curr : mark;
+			var last = mark > curr ? mark : curr;
+			SelectCells(GetColumn(first), GetRow(first), GetColumn(last), GetRow(last));
 		}
 
 		private void SelectCells(Int32 firstColumn, Int32 firstRow, Int32 lastColumn, Int32 lastRow)
