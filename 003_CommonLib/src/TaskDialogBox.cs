@@ -292,7 +292,7 @@ namespace CommonLib {
         private int HandleButtonClicked(int id) {
             // CloseDialog true maps to 0 (close). False maps to 1 (S_FALSE), which keeps the
             // dialog open.
-            return OnButtonClicked(id) ? 0 : 1;
+            return OnButtonClicked(id) ? S_OK : S_FALSE;
         }
         private void HandleRadioButtonClicked(int id) {
             OnRadioButtonClicked(id);
@@ -312,7 +312,7 @@ namespace CommonLib {
         private int HandleTimerTick(uint ticks) {
             // Reset true returns 1 (S_FALSE), which makes the dialog restart its tick count. For
             // example, handlers see 200, 400 and then, after a reset, 200 again.
-            return OnTimerTick(ticks) ? 1 : 0;
+            return OnTimerTick(ticks) ? S_FALSE : S_OK;
         }
         #endregion
 
