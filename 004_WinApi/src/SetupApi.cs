@@ -43,7 +43,7 @@ namespace WinApi
         public static extern bool SetupDiDestroyDeviceInfoList(IntPtr deviceInfoSet);
 
         [DllImport("setupapi.dll", EntryPoint = "SetupDiEnumDeviceInterfaces", SetLastError = true)]
-        public static extern bool SetupDiEnumDeviceInterfaces(IntPtr deviceInfoSet, nint deviceInfoData, ref Guid interfaceClassGuid,
+        public static extern bool SetupDiEnumDeviceInterfaces(IntPtr deviceInfoSet, IntPtr deviceInfoData, ref Guid interfaceClassGuid,
             uint memberIndex, ref DeviceInterfaceData deviceInterfaceData);
 
         [DllImport("setupapi.dll", EntryPoint = "SetupDiGetClassDevsW", SetLastError = true, CharSet = CharSet.Unicode)]

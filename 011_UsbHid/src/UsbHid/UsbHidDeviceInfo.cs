@@ -40,7 +40,7 @@ namespace UsbHid
 
             try
             {
-                for (uint c = 0; SetupApi.SetupDiEnumDeviceInterfaces(devInfoSet, 0, ref guid, c, ref iface); c++)
+                for (uint c = 0; SetupApi.SetupDiEnumDeviceInterfaces(devInfoSet, IntPtr.Zero, ref guid, c, ref iface); c++)
                 {
                     var device = new UsbHidDeviceInfo();
                     device.Path = GetDevicePath(devInfoSet, ref iface);
