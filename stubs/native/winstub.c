@@ -1,4 +1,4 @@
-/* Stand-in for the parts of Windows' kernel32, user32, setupapi and hid that 004_WinApi declares and
+/* Stand-in for the parts of Windows' kernel32, user32, setupapi and hid that WinApi declares and
  * the programs call, and for the vendor OpenSSL export SSL_CTX_set_tlsext_micro_fragment; written
  * from the callers, for Linux under Mono. WinApi.dll.config and OpenSsl.dll.config map the DLL
  * names here. A failing call sets errno to the Windows error code: Mono hands errno to
