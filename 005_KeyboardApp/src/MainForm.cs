@@ -81,10 +81,10 @@ namespace KeyboardApp
             }
             try
             {
-                var caPath = settings.CertificateAuthority;
-                if (caPath != null)
+                var caPem = settings.CertificateAuthority;
+                if (caPem != null)
                 {
-                    certificateAuthority = OpenSsl.X509.FromPEMString(caPath);
+                    certificateAuthority = OpenSsl.X509.FromPEMString(caPem);
                 }
                 timerConnect.Start();
             }
@@ -335,7 +335,7 @@ namespace KeyboardApp
             }
             var errorMessage = "";
             var connectionState = secureboard.ConnectionState;
-            var cert = new StatusMessage(connectionState);
+            var statusMessage = new StatusMessage(connectionState);
             if (settings.BlockInputCondition == BlockInputCondition.WhenConnected)
             {
                 keyboard.BlockInput(connectionState == ConnectionState.Connected);
@@ -362,7 +362,7 @@ namespace KeyboardApp
                     pictureBox.Image = (warnings.Count == 0) ? iconConnected : iconWarning;
                     errorMessage = Localization._("SecureBoard: Connected");
                     // The status message carries the certificate only while CONNECTED.
-                    cert.Certificate = secureboard.Certificate.ToPEMString();
+                    statusMessage.Certificate = secureboard.Certificate.ToPEMString();
                     break;
                 default:
                     pictureBox.Image = iconError;
@@ -378,9 +378,9 @@ namespace KeyboardApp
                 errorMessage += $"\n{Localization._("WARNING: ")}{warning}";
             }
             toolTip.SetToolTip(pictureBox, errorMessage);
-            cert.Error = error;
-            cert.Warnings.AddRange(warnings);
-            statusPipeServer.SendStatusMessage(cert);
+            statusMessage.Error = error;
+            statusMessage.Warnings.AddRange(warnings);
+            statusPipeServer.SendStatusMessage(statusMessage);
         }
     }
 }
