@@ -148,7 +148,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job1_ConnectsAndLogsTheDevice()
+        public void ConnectsAndLogsTheDevice()
         {
             StartDevice();
             StartForm();
@@ -161,7 +161,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job2_TypesWhatTheDeviceSends()
+        public void TypesWhatTheDeviceSends()
         {
             StartDevice();
             StartForm();
@@ -172,7 +172,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job2_AKeyWaitingForTheUiThreadDoesNotHoldTheReadTask()
+        public void AKeyWaitingForTheUiThreadDoesNotHoldTheReadTask()
         {
             StartDevice();
             StartForm();
@@ -188,7 +188,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job3_CapsLockTogglesTheLedAndTheKeepAliveResendsIt()
+        public void CapsLockTogglesTheLedAndTheKeepAliveResendsIt()
         {
             StartDevice();
             StartForm();
@@ -212,7 +212,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job3_CapsLockWhileTheDeviceGoesAwayThrowsNothing()
+        public void CapsLockWhileTheDeviceGoesAwayThrowsNothing()
         {
             StartDevice();
             StartForm();
@@ -232,7 +232,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job4_NotPersonalizedRetriesAndReconnectsAfterTheDeviceWasAway()
+        public void NotPersonalizedRetriesAndReconnectsAfterTheDeviceWasAway()
         {
             StartDevice(null);
             StartForm();
@@ -249,7 +249,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job5_CertificateAuthorityAcceptsItsOwnAndRefusesOthers()
+        public void CertificateAuthorityAcceptsItsOwnAndRefusesOthers()
         {
             Certificate("CA", Path.Combine(dir, "ca"));
             Certificate("Other", Path.Combine(dir, "other"));
@@ -267,7 +267,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job6_BlockInputAlwaysOrWhileConnected()
+        public void BlockInputAlwaysOrWhileConnected()
         {
             StartForm(BlockInputCondition.Always);
             Assert.NotEqual(IntPtr.Zero, Hook);
@@ -282,7 +282,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job7_CtrlAltDelGoesToTheServiceCall()
+        public void CtrlAltDelGoesToTheServiceCall()
         {
             StartDevice();
             StartForm();
@@ -292,7 +292,7 @@ namespace Tests.KeyboardApp
         }
 
         [Fact]
-        public void Job8_StatusPipeDoesNotOpenUnderMonoAndClosingStillReleasesTheKeyboard()
+        public void StatusPipeDoesNotOpenUnderMonoAndClosingStillReleasesTheKeyboard()
         {
             StartForm(BlockInputCondition.Always);
             using (var client = new NamedPipeClientStream(".", StatusPipeServer.Name, PipeDirection.In))
