@@ -3,7 +3,7 @@ internal static class AssemblyAttributeInfo
     public const string FileVersion = "1.0.0.15";
     public const string ProductVersion = "1.0";
     public const string CompanyName = "Sample Vendor Ltd.";
-    public const string CopyrightYears = "2020-2024";
+    public const string CopyrightYears = FirstRelease + "-" + CurrentYear;
 
     private const string FirstRelease = "2020";
     private const string CurrentYear = "2024";
