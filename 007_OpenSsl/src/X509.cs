@@ -43,7 +43,7 @@ namespace OpenSsl
             var len = 0;
             // SHA-256 yields 32 bytes, and X509_digest writes the real length into len, so the
             // buffer is trimmed to that length.
-            var buf = new byte[64];
+            var buf = new byte[EVP_MAX_MD_SIZE];
             ExpectSuccess(X509_digest(native, EVP_sha256(), buf, ref len));
             FingerprintSha256 = buf.Take(len).ToArray();
             // A positive result means OpenSSL treats the certificate as a CA; zero or negative
@@ -459,7 +459,7 @@ namespace OpenSsl
         private string GetSubjectNameEntry(IntPtr subjectName, string txt)
         {
             var nid = OBJ_txt2nid(txt);
-            if (nid == 0)
+            if (nid == NID_undef)
             {
                 return null;
             }
