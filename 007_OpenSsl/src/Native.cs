@@ -386,7 +386,7 @@ namespace OpenSsl
         public static extern void SSL_CTX_free(IntPtr ctx);
 
         [DllImport(SSLDLLNAME, CallingConvention = CallingConvention.Cdecl)]
-        public static extern IntPtr SSL_CTX_get_cert_store(IntPtr ssl);
+        public static extern IntPtr SSL_CTX_get_cert_store(IntPtr ctx);
 
         [DllImport(SSLDLLNAME, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr SSL_CTX_new(IntPtr sslMethod);
