@@ -1,10 +1,10 @@
 #!/usr/bin/env python3
 # Stand-in for the secure USB keyboard (product string "SKM", vendor 0x046A, product 0x01A2),
-# written only from the host code that talks to it (011 UsbHid, OpenSsl TlsStream, 008
-# SecureBoardLib, DevicePersonalization SecureBoardDevice, KeyboardApp MainForm). It registers itself in $SECUREBOARD_HID_DIR
+# written only from the host code that talks to it (011 UsbHid, OpenSsl TlsStream, SecureBoardLib,
+# DevicePersonalization SecureBoardDevice, KeyboardApp MainForm). It registers itself in $SECUREBOARD_HID_DIR
 # for the native HID stand-in (<name>.info, <name>.sock: SOCK_SEQPACKET, one 65-byte report per
 # message), speaks TLS 1.3 in HID reports (each record starts in a new report, 0xFF padding; the
-# 7-byte cancel record resets the session), answers the control requests of 008 in Packet frames
+# 7-byte cancel record resets the session), answers the control requests of SecureBoardLib in Packet frames
 # and sends boot-keyboard reports on endpoint 1. --tcp serves the same TLS and frames on loopback.
 # Pressing keys: run it again with the same --state (or --serial) and --type/--caps/--cad.
 import argparse, json, os, re, signal, socket, ssl, subprocess, sys, tempfile, threading, time
