@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -210,12 +209,12 @@ namespace SecureBoardSettings
                     return false;
                 }
 
-                this.SetInputFileStatus(null, (Image?)null);
+                this.SetInputFileStatus(null, null);
                 return true;
             }
             catch (FileNotFoundException)
             {
-                this.SetInputFileStatus(null, (Image?)null);
+                this.SetInputFileStatus(null, null);
             }
             catch (Exception)
             {
