@@ -141,8 +141,6 @@ namespace SecureBoardSettings
         {
             if (!TaskAction.IsValid) return NotifyFailure(null);
 
-            bool ret;
-
             if (TaskAction == SettingsTask.ImportSettings)
             {
                 try
@@ -154,9 +152,7 @@ namespace SecureBoardSettings
                     return NotifyFailure(e.Message);
                 }
             }
-            else ret = NotifyFailure(null);
-
-            return ret;
+            else return NotifyFailure(null);
         }
 
         protected override string GetTaskArgument()
