@@ -92,15 +92,15 @@ namespace SecureBoardSettings
                 // Counts the PEM "BEGIN CERTIFICATE" markers. The loop condition is start > 0, so
                 // a marker at index 0 is not counted; a value that starts directly with the marker
                 // reports no certificates.
-                int i = 0;
+                int count = 0;
                 for (int start = CertificateAuthority.IndexOf("BEGIN CERTIFICATE");
                      start > 0;
                      start = CertificateAuthority.IndexOf("BEGIN CERTIFICATE", start + 1))
                 {
-                    i++;
+                    count++;
                 }
 
-                switch (i)
+                switch (count)
                 {
                     case 0:
                         _properties.Add(FileProperty.MakeFilePropertyInformation(_("CertificateAuthority"), null));
@@ -109,7 +109,7 @@ namespace SecureBoardSettings
                         _properties.Add(FileProperty.MakeFilePropertyInformation(_("CertificateAuthority"), _("1 Certificate Authority")));
                         break;
                     default:
-                        _properties.Add(FileProperty.MakeFilePropertyInformation(_("CertificateAuthority"), string.Format(_("{0} Certificate Authorities"), i)));
+                        _properties.Add(FileProperty.MakeFilePropertyInformation(_("CertificateAuthority"), string.Format(_("{0} Certificate Authorities"), count)));
                         break;
                 }
 
