@@ -1,5 +1,5 @@
 // Stand-in for the wizard control of the third-party AeroWizard control library, written from its
-// callers (DevicePersonalization Wizard, DalriLin GalveRelBase, 009 Wizard); only the members they use. Plain Windows
+// callers (DevicePersonalization Wizard, DalriLin GalveRelBase, SecureBoardSettings Wizard); only the members they use. Plain Windows
 // Forms: a title bar, the page heading and body, and Back / Next-or-Finish / Cancel buttons.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for a page of the third-party AeroWizard control library, written from its callers
-// (DevicePersonalization Wizard, DalriLin GalveRelBase, 009 Wizard); only the members they use.
+// (DevicePersonalization Wizard, DalriLin GalveRelBase, SecureBoardSettings Wizard); only the members they use.
 using System;
 using System.Windows.Forms;
 

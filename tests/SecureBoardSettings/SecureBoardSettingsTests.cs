@@ -15,7 +15,7 @@ using static Tests.Forms;
 namespace Tests.SecureBoardSettings
 {
     /// <summary>
-    /// The jobs of 009 through its Program and Wizard, on the HKLM key SettingsLib reads (run with
+    /// The jobs of SecureBoardSettings through its Program and Wizard, on the HKLM key SettingsLib reads (run with
     /// MONO_REGISTRY_PATH pointing at a scratch folder, as test.sh does).
     /// </summary>
     public class SecureBoardSettingsTests
