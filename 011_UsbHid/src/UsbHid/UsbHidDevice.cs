@@ -16,7 +16,7 @@ namespace UsbHid
     {
         #region Fields
 
-        readonly nint handle;
+        readonly IntPtr handle;
         readonly Task readTask;
         readonly CancellationTokenSource readTaskCancellationToken;
         readonly FileStream stream;

@@ -121,7 +121,7 @@ namespace UsbHid
             return results;
         }
 
-        private static string GetDevicePath(nint deviceInfoSet, ref DeviceInterfaceData iface)
+        private static string GetDevicePath(IntPtr deviceInfoSet, ref DeviceInterfaceData iface)
         {
             var interfaceDetail = new DeviceInterfaceDetailData
             {
