@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
 # Stand-in for the secure USB keyboard (product string "SKM", vendor 0x046A, product 0x01A2),
-# written only from the host code that talks to it (011 UsbHid, OpenSsl TlsStream, SecureBoardLib,
+# written only from the host code that talks to it (UsbHid, OpenSsl TlsStream, SecureBoardLib,
 # DevicePersonalization SecureBoardDevice, KeyboardApp MainForm). It registers itself in $SECUREBOARD_HID_DIR
 # for the native HID stand-in (<name>.info, <name>.sock: SOCK_SEQPACKET, one 65-byte report per
 # message), speaks TLS 1.3 in HID reports (each record starts in a new report, 0xFF padding; the
